@@ -12,6 +12,7 @@ using System.Windows;
 
 namespace ScanUICOM
 {
+    [ComVisible(true), Guid("5C3E2A61-8B4D-4F0E-9A7B-2D6C1E8F4A10")]
     public interface IScanner
     {
         void Initialize();
@@ -25,6 +26,7 @@ namespace ScanUICOM
         void SetParameter(UInt16 ScannerType, UInt16 CompressionType, UInt16 IsFeeder, UInt16 IsDocLoaded, UInt16 IsAutoBright, UInt16 IsSlidekit, UInt16 PixelType, UInt16 Pixelflavor, UInt16 SupportedSizes, UInt16 JpegPixelType, UInt16 Resolution, Int16 LeftFramesWhole, UInt16 LeftFramesFrac, Int16 TopFramesWhole, UInt16 ToptFramesFrac, Int16 RightFramesWhole, UInt16 RightFramesFrac, Int16 BottomFramesWhole, UInt16 BottomFramesFrac, Int16 Brightness, Int16 Contrast, UInt16 UnitType, UInt16 IsDuplex);
     }
 
+    [ComVisible(true), Guid("9E1B7C42-3F6A-4D58-B0C9-7A2E5D8F1B34"), ClassInterface(ClassInterfaceType.None)]
     public class ScanInterface : IScanner
     {
         [DllImport("kernel32")]
