@@ -1109,7 +1109,7 @@ namespace HotKeyApp
                                 // Line art is forced to 1 bpp through GDI. The scan dpi is then
                                 // stamped on the converted bitmap so the saved file records the
                                 // scan resolution.
-                                outputData = CopyToBpp(outputData, 1);
+                                outputData = ImageProcess.CopyToBpp(outputData, 1);
                                 outputData.SetResolution((float)m_nScanResolution, (float)m_nScanResolution);
                             }
                             else if (m_nScanMode == 1)
@@ -1239,7 +1239,7 @@ namespace HotKeyApp
                                     {
                                         if (m_bIsLineart)
                                         {
-                                            outputData = CopyToBpp(outputData, 1);
+                                            outputData = ImageProcess.CopyToBpp(outputData, 1);
                                             outputData.SetResolution((float)m_nScanResolution, (float)m_nScanResolution);
                                         }
 
@@ -1283,7 +1283,7 @@ namespace HotKeyApp
                                     {
                                         if (m_bIsLineart)
                                         {
-                                            outputData = CopyToBpp(outputData, 1);
+                                            outputData = ImageProcess.CopyToBpp(outputData, 1);
                                             outputData.SetResolution((float)m_nScanResolution, (float)m_nScanResolution);
                                         }
 
@@ -1335,7 +1335,7 @@ namespace HotKeyApp
                                 {
                                     if (m_bIsLineart)
                                     {
-                                        outputData = CopyToBpp(outputData, 1);
+                                        outputData = ImageProcess.CopyToBpp(outputData, 1);
                                         outputData.SetResolution((float)m_nScanResolution, (float)m_nScanResolution);
                                     }
 
@@ -1379,7 +1379,7 @@ namespace HotKeyApp
                                 {
                                     if (m_bIsLineart)
                                     {
-                                        outputData = CopyToBpp(outputData, 1);
+                                        outputData = ImageProcess.CopyToBpp(outputData, 1);
                                         outputData.SetResolution((float)m_nScanResolution, (float)m_nScanResolution);
                                     }
 
@@ -1434,7 +1434,7 @@ namespace HotKeyApp
                             {
                                 if (m_bIsLineart)
                                 {
-                                    bmp = CopyToBpp(bmp, 1);
+                                    bmp = ImageProcess.CopyToBpp(bmp, 1);
                                     bmp.SetResolution((float)m_nScanResolution, (float)m_nScanResolution);
                                 }
 
@@ -1483,7 +1483,7 @@ namespace HotKeyApp
                             // requested format are applied.
                             if (m_bIsLineart)
                             {
-                                bmp = CopyToBpp(bmp, 1);
+                                bmp = ImageProcess.CopyToBpp(bmp, 1);
                                 bmp.SetResolution((float)m_nScanResolution, (float)m_nScanResolution);
                             }
 
@@ -2160,292 +2160,6 @@ namespace HotKeyApp
             }
         }
 
-        #region Binary Convert
-
-        #region API
-        [DllImport("gdi32.dll")]
-        public static extern bool DeleteObject(IntPtr hObject);
-
-        [DllImport("user32.dll")]
-        public static extern IntPtr GetDC(IntPtr hwnd);
-        [DllImport("gdi32.dll")]
-        public static extern IntPtr CreateCompatibleDC(IntPtr hdc);
-        [DllImport("user32.dll")]
-        public static extern int ReleaseDC(IntPtr hwnd, IntPtr hdc);
-        [DllImport("gdi32.dll")]
-        public static extern int DeleteDC(IntPtr hdc);
-        [DllImport("gdi32.dll")]
-        public static extern IntPtr SelectObject(IntPtr hdc, IntPtr hgdiobj);
-        [DllImport("gdi32.dll")]
-        public static extern int BitBlt(
-        IntPtr hdcDst,  // target DC
-        int xDst,  // x - coord of destination upper - left corner    
-        int yDst,  // y - coord of destination upper - left corner    
-        int w,  // width of destination rectangle    
-        int h,  // height of destination rectangle    
-        IntPtr hdcSrc,  // source DC    
-        int xSrc,  // x - coordinate of source upper - left corner    
-        int ySrc,  // y - coordinate of source upper - left corner    
-        int rop // raster operation code
-        );
-        const int SRCCOPY = 13369376;
-        [DllImport("gdi32.dll")]
-        private static extern IntPtr CreateDIBSection(IntPtr hdc, ref BITMAPINFO bmi,
-            uint Usage, out IntPtr bits,
-            IntPtr hSection, uint dwOffset);
-        const uint BI_RGB = 0;
-        const uint DIB_RGB_COLORS = 0;
-
-        /// <summary>
-        /// Header followed by a 256-entry colour table, laid out for CreateDIBSection. biSize 40
-        /// covers the header fields only.
-        /// </summary>
-        public struct BITMAPINFO
-        {
-            public uint biSize;
-            public int biWidth;
-            public int biHeight;
-            public short biPlanes;
-            public short biBitCount;
-            public uint biCompression;
-            public uint biSizeImage;
-            public int biXPelsPerMeter;
-            public int biYPelsPerMeter;
-            public uint biClrUsed;
-            public uint biClrImportant;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
-            public uint[] cols;
-        }
-        #endregion
-        /// <summary>
-        /// Threshold is 0 - 255, default is 128.
-        /// </summary>
-        /// <param name="input"></param>
-        /// <param name="nThreshold"></param>
-        /// <returns></returns>
-        public static Bitmap GrayConvertTo1Bit(Bitmap input, int nThreshold)
-        {
-            // Input must be readable as 8 bpp indexed. Values above nThreshold become palette
-            // index 1 in the output, and the rest stay 0.
-            Byte[] bitMask = { 0x80, 0x40, 0x20, 0x10, 0x08, 0x04, 0x02, 0x01 };
-            Bitmap output = new Bitmap(input.Width, input.Height, System.Drawing.Imaging.PixelFormat.Format1bppIndexed);
-            output.SetResolution(input.HorizontalResolution, input.VerticalResolution);
-            Byte[,] inputData = new Byte[input.Width, input.Height];
-            System.Drawing.Imaging.BitmapData inputBmData = input.LockBits(
-                new System.Drawing.Rectangle(0, 0, input.Width, input.Height),
-                System.Drawing.Imaging.ImageLockMode.ReadOnly,
-                System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
-            try
-            {
-                System.IntPtr Scan0 = inputBmData.Scan0;
-                // Rows are padded to Stride bytes, so the buffer is stride-long, but only the
-                // first Width bytes are pixels.
-                Byte[] inputLineData = new Byte[inputBmData.Stride];
-                for (int y = 0; y < inputBmData.Height; y++, Scan0 += inputBmData.Stride)
-                {
-                    System.Runtime.InteropServices.Marshal.Copy(Scan0, inputLineData, 0, inputLineData.Length);
-                    for (int x = 0; x < input.Width; x++)
-                    {
-                        inputData[x, y] = inputLineData[x];
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                Debug.WriteLine(ex.ToString());
-                throw ex;
-            }
-            finally
-            {
-                input.UnlockBits(inputBmData);
-            }
-            Debug.WriteLine("GrayConvertTo1Bit outputData width = {0}, height={1}", output.Width, output.Height);
-            System.Drawing.Imaging.BitmapData outputBmData = output.LockBits(
-                new System.Drawing.Rectangle(0, 0, output.Width, output.Height),
-                System.Drawing.Imaging.ImageLockMode.WriteOnly,
-                System.Drawing.Imaging.PixelFormat.Format1bppIndexed);
-            try
-            {
-                System.IntPtr Scan0 = outputBmData.Scan0;
-                for (int y = 0; y < outputBmData.Height; y++, Scan0 += outputBmData.Stride)
-                {
-                    // A fresh zeroed row each time, so unset bits stay index 0.
-                    Byte[] outputLineData = new Byte[outputBmData.Stride];
-                    for (int x = 0; x < input.Width; x++)
-                    {
-                        // Pixel x goes to byte x / 8 under bitMask[x % 8], most significant bit
-                        // first. For example, x = 10 sets 0x20 in byte 1.
-                        if (inputData[x, y] > nThreshold)
-                            outputLineData[x / 8] |= bitMask[x % 8];
-                    }
-                    System.Runtime.InteropServices.Marshal.Copy(outputLineData, 0, Scan0, outputBmData.Stride);
-
-                }
-            }
-            catch (Exception ex)
-            {
-                Debug.WriteLine(ex.ToString());
-                throw ex;
-            }
-            finally
-            {
-                output.UnlockBits(outputBmData);
-            }
-            return output;
-        }
-
-        public static Bitmap ColorConvertTo1Bit(Bitmap input, int nThreshold)
-        {
-            // Same as GrayConvertTo1Bit, but reads 24 bpp input.
-            Byte[] bitMask = { 0x80, 0x40, 0x20, 0x10, 0x08, 0x04, 0x02, 0x01 };
-            Bitmap output = new Bitmap(input.Width, input.Height, System.Drawing.Imaging.PixelFormat.Format1bppIndexed);
-            output.SetResolution(input.HorizontalResolution, input.VerticalResolution);
-            Byte[,] inputData = new Byte[input.Width, input.Height];
-            System.Drawing.Imaging.BitmapData inputBmData = input.LockBits(
-                new System.Drawing.Rectangle(0, 0, input.Width, input.Height),
-                System.Drawing.Imaging.ImageLockMode.ReadOnly,
-                System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-            try
-            {
-                System.IntPtr Scan0 = inputBmData.Scan0;
-                Byte[] inputLineData = new Byte[inputBmData.Stride];
-                for (int y = 0; y < inputBmData.Height; y++, Scan0 += inputBmData.Stride)
-                {
-                    System.Runtime.InteropServices.Marshal.Copy(Scan0, inputLineData, 0, inputLineData.Length);
-                    for (int x = 0; x < input.Width; x++)
-                    {
-                        // 24 bpp rows are stored B, G, R, so offset 1 is green, and green alone
-                        // decides the threshold. For example, x = 4 reads byte 13.
-                        inputData[x, y] = inputLineData[x * 3 + 1];
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                Debug.WriteLine(ex.ToString());
-                throw ex;
-            }
-            finally
-            {
-                input.UnlockBits(inputBmData);
-            }
-            System.Drawing.Imaging.BitmapData outputBmData = output.LockBits(
-                new System.Drawing.Rectangle(0, 0, output.Width, output.Height),
-                System.Drawing.Imaging.ImageLockMode.WriteOnly,
-                System.Drawing.Imaging.PixelFormat.Format1bppIndexed);
-            try
-            {
-                System.IntPtr Scan0 = outputBmData.Scan0;
-                for (int y = 0; y < outputBmData.Height; y++, Scan0 += outputBmData.Stride)
-                {
-                    Byte[] outputLineData = new Byte[outputBmData.Stride];
-                    for (int x = 0; x < input.Width; x++)
-                    {
-                        if (inputData[x, y] > nThreshold)
-                            outputLineData[x / 8] |= bitMask[x % 8];
-                    }
-                    System.Runtime.InteropServices.Marshal.Copy(outputLineData, 0, Scan0, outputBmData.Stride);
-
-                }
-            }
-            catch (Exception ex)
-            {
-                Debug.WriteLine(ex.ToString());
-                throw ex;
-            }
-            finally
-            {
-                output.UnlockBits(outputBmData);
-            }
-            return output;
-        }
-
-        static Bitmap CopyToBpp(Bitmap b, int bpp)
-        {
-            // Only 1 or 8 bpp are accepted. A new bitmap is returned and b is left as it is.
-            if (bpp != 1 && bpp != 8) throw new System.ArgumentException("1 or 8", "bpp");
-
-            // Plan: built into Windows GDI is the ability to convert
-            // bitmaps from one format to another.
-            // (1) Convert our Bitmap into a GDI hbitmap
-            // (2) Create a GDI monochrome hbitmap
-            // (3) Use GDI "bitblt" function to copy from hbitmap into monochrome (as above)
-            // (4) Convert the monochrome hbitmap into a Bitmap
-
-            int w = b.Width, h = b.Height;
-            IntPtr hbm = b.GetHbitmap(); // this is step (1)
-            //
-            // Step (2): create the monochrome bitmap.
-            // "BITMAPINFO" is an interop-struct which we define below.
-            // In GDI terms, it's a BITMAPHEADERINFO followed by an array of two RGBQUADs
-            BITMAPINFO bmi = new BITMAPINFO();
-            bmi.biSize = 40;  // the size of the BITMAPHEADERINFO struct
-            bmi.biWidth = w;
-            bmi.biHeight = h;
-            bmi.biPlanes = 1;
-            bmi.biBitCount = (short)bpp; // ie. 1bpp or 8bpp
-            bmi.biCompression = BI_RGB; // ie. the pixels in our RGBQUAD table are stored as RGBs, not palette indexes
-            // Width rounded up to a multiple of 8 pixels, times height, in bytes: w = 10 and h = 4
-            // give 16 * 4 / 8 = 8.
-            bmi.biSizeImage = (uint)((((w + 7) & 0xFFFFFFF8) * h) / 8);
-            // dpi to pixels per metre: 200 dpi gives 7874.
-            bmi.biXPelsPerMeter = (int)(b.HorizontalResolution * 39.37);
-            bmi.biYPelsPerMeter = (int)(b.VerticalResolution * 39.37);
-            // 2 palette entries for 1 bpp, 256 for 8 bpp.
-            bmi.biClrUsed = (uint)(1 << bpp);
-            bmi.biClrImportant = bmi.biClrUsed;
-            // Now for the colour table.
-            uint ncols = (uint)1 << bpp;
-            // The array must hold all 256 slots because the field is marshaled as a fixed
-            // 256-entry array; a shorter array fails to marshal.
-            bmi.cols = new uint[256];
-
-            // For 1 bpp, index 0 is black and index 1 is white, the same bit sense
-            // GrayConvertTo1Bit uses.
-            if (bpp == 1) { bmi.cols[0] = MAKERGB(0, 0, 0); bmi.cols[1] = MAKERGB(255, 255, 255); }
-            else for (int i = 0; i < (int)ncols; i++) bmi.cols[i] = MAKERGB(i, i, i);
-            //
-            // For 8bpp bitmaps, we're not actually creating a monochrome bitmap.
-            // We're still creating an 8bpp bitmap, but one whose colour table is
-            // grayscale rather than the random colours Windows would ordinarily give.
-
-            IntPtr bits0; // not used for our purposes. It returns a pointer to the raw bits that make up the bitmap.
-            // DIB_RGB_COLORS tells GDI the colour table holds RGB values. bits0 is not read
-            // because BitBlt fills the section.
-            IntPtr hbm0 = CreateDIBSection(IntPtr.Zero, ref bmi, DIB_RGB_COLORS, out bits0, IntPtr.Zero, 0); // this is step (2)
-            //
-            // Step (3): use GDI's BitBlt function to copy from the original bitmap into the monochrome bitmap
-            IntPtr sdc = GetDC(IntPtr.Zero);       // First we obtain the DC for the screen
-
-            // Next, create a DC for the original hbitmap
-            IntPtr hdc = CreateCompatibleDC(sdc); SelectObject(hdc, hbm);
-            // and create a DC for the monochrome hbitmap
-            IntPtr hdc0 = CreateCompatibleDC(sdc); SelectObject(hdc0, hbm0);
-
-            // Now we can do the BitBlt:
-            BitBlt(hdc0, 0, 0, w, h, hdc, 0, 0, SRCCOPY);
-
-            // Step (4): convert this monochrome hbitmap back into a Bitmap:
-            System.Drawing.Bitmap b0 = System.Drawing.Image.FromHbitmap(hbm0);
-
-            // Finally some cleanup.
-            DeleteDC(hdc);
-            // Both memory DCs, the screen DC and both GDI bitmaps are released before returning
-            // b0.
-            DeleteDC(hdc0);
-            ReleaseDC(IntPtr.Zero, sdc);
-            DeleteObject(hbm);
-            DeleteObject(hbm0);
-            return b0;
-        }
-
-        static uint MAKERGB(int r, int g, int b)
-        {
-            // Packs three bytes into one colour-table entry. For gray entries all three are equal,
-            // e.g. (128, 128, 128) gives 0x00808080.
-            return ((uint)(b & 255) | (uint)((r & 255) << 8) | (uint)((g & 255) << 16));
-        }
-        #endregion
 
         private System.ComponentModel.IContainer components = null;
 
