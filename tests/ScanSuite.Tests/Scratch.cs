@@ -32,6 +32,7 @@ namespace ScanSuite.Tests
             using (Bitmap bitmap = new Bitmap(64, 32))
             using (Graphics g = Graphics.FromImage(bitmap))
             {
+                bitmap.SetResolution(200, 200);
                 g.Clear(Color.FromArgb(left, left, left));
                 using (Brush brush = new SolidBrush(Color.FromArgb(right, right, right))) g.FillRectangle(brush, 32, 0, 32, 32);
                 bitmap.Save(path, format);

@@ -145,15 +145,15 @@ namespace WpfPanel3
                     // Preview display is done only for the flatbed. A feeder preview falls through
                     // to the page-count branch. The preview mode index is the reverse of the
                     // ScanMode setting: 0 becomes 2, and 2 becomes 0.
-                    if (m_bPreviewScan && Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource == 0)
+                    if (m_bPreviewScan && Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource == 0)
                     {
                         m_bPreviewScan = false;
 
                         int pvMode = 2;
 
-                        if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanMode == 0) pvMode = 2;
-                        if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanMode == 1) pvMode = 1;
-                        if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanMode == 2) pvMode = 0;
+                        if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanMode == 0) pvMode = 2;
+                        if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanMode == 1) pvMode = 1;
+                        if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanMode == 2) pvMode = 0;
                         
 
                         Prescan.previewUI.DisplayPreviewImage(pvMode);
@@ -165,7 +165,7 @@ namespace WpfPanel3
                             Prescan.scanUI.TerminateThread();
                         }
                     }
-                    else if (!m_bPreviewScan && Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource == 0)
+                    else if (!m_bPreviewScan && Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource == 0)
                     {
                         if (Prescan.scanningDlg != null)
                         {
@@ -174,7 +174,7 @@ namespace WpfPanel3
                             Prescan.scanUI.TerminateThread();
                         }
                     }
-                    else if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource == 1 || Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource == 2)
+                    else if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource == 1 || Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource == 2)
                     {
                         // The final page is counted here too, so the total includes the page that
                         // ends the scan. The count is reset only in StartScan.
@@ -192,7 +192,7 @@ namespace WpfPanel3
                         // Runs on every page, in preview as well as in full scans.
                         Prescan.scanUI.DoCreateThumbnailInBackground(strFile);
 
-                        if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource == 1 || Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource == 2)
+                        if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource == 1 || Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource == 2)
                         {
                             m_nADFScanCount++;
                             strText = local.GetString("strScannedPages") + " " + m_nADFScanCount.ToString();
@@ -355,32 +355,32 @@ namespace WpfPanel3
             // Preview always uses device mode 2 and preview DPI and size. Sources map by index: 0
             // to 0, 1 to 4, 2 to 5.
             param.nScanMode = 2;
-            param.nScanDPI = Prescan.scanUI.m_nRentelixIni_PreScanDpi;
+            param.nScanDPI = Prescan.scanUI.m_nMtwmIni_PreScanDpi;
 
             param.nScanSource = 0;
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource == 0) param.nScanSource = 0;
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource == 1) param.nScanSource = 4;
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource == 2) param.nScanSource = 5;                               
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource == 0) param.nScanSource = 0;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource == 1) param.nScanSource = 4;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource == 2) param.nScanSource = 5;                               
 
             param.nScanArea_x1 = 0;
             param.nScanArea_y1 = 0;
-            param.nScanArea_x2 = Prescan.scanUI.m_nRentelixIni_PreScanWidth;
-            param.nScanArea_y2 = Prescan.scanUI.m_nRentelixIni_PreScanHeight;
+            param.nScanArea_x2 = Prescan.scanUI.m_nMtwmIni_PreScanWidth;
+            param.nScanArea_y2 = Prescan.scanUI.m_nMtwmIni_PreScanHeight;
 
-            param.nBrightness =Prescan.scanUI.m_nRentelixIni_SettingSection_Brightness;
-            param.nContrast = Prescan.scanUI.m_nRentelixIni_SettingSection_Contrast;
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_AutoBrightnessContrast == 1) param.bAutoBrightnessContrast = true; else param.bAutoBrightnessContrast = false;
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_UltrasonicMultiFeedDetection == 1) param.bUltrasonicDetect = true; else param.bUltrasonicDetect = false;
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_StopScanWhenOverlap == 1) param.bStopScanOverlap = true; else param.bStopScanOverlap = false;
+            param.nBrightness =Prescan.scanUI.m_nMtwmIni_SettingSection_Brightness;
+            param.nContrast = Prescan.scanUI.m_nMtwmIni_SettingSection_Contrast;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_AutoBrightnessContrast == 1) param.bAutoBrightnessContrast = true; else param.bAutoBrightnessContrast = false;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_UltrasonicMultiFeedDetection == 1) param.bUltrasonicDetect = true; else param.bUltrasonicDetect = false;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_StopScanWhenOverlap == 1) param.bStopScanOverlap = true; else param.bStopScanOverlap = false;
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_BlankPageRemoval == 1) param.bBlankPageRemoval = true; else param.bBlankPageRemoval = false;
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_AutoDeSkew == 1)
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_BlankPageRemoval == 1) param.bBlankPageRemoval = true; else param.bBlankPageRemoval = false;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_AutoDeSkew == 1)
             {
             }
             else
             {
             }
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_TextEnhanced == 1)
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_TextEnhanced == 1)
             {
                 m_TextEnhanced = true;
             }
@@ -420,7 +420,7 @@ namespace WpfPanel3
             Marshal.FreeHGlobal(iptr);        
             
             
-            result = ADF_SetParameters(Prescan.scanUI.m_strLocalAppDataScannerDir, Prescan.scanUI.m_strRentelixIni_PreScanFile, param);
+            result = ADF_SetParameters(Prescan.scanUI.m_strLocalAppDataScannerDir, Prescan.scanUI.m_strMtwmIni_PreScanFile, param);
             result = ADF_StartScan(m_fScanningCallback);
         }
 
@@ -464,15 +464,15 @@ namespace WpfPanel3
             param.nScanSource = 0;
             // The source is chosen by the display string at the selected index, not by the index
             // as in StartPreview. A string that matches none of the three leaves the flatbed.
-            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "Flatbed") param.nScanSource = 0;
-            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "ADF(Simplex)") param.nScanSource = 4;
-            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "ADF(Duplex)") param.nScanSource = 5;
+            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "Flatbed") param.nScanSource = 0;
+            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "ADF(Simplex)") param.nScanSource = 4;
+            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "ADF(Duplex)") param.nScanSource = 5;
             
 
             param.nScanMode = 2;
             // Setting 0 maps to device mode 2, setting 2 to device mode 0, and 1 stays 1. Any
             // other value keeps mode 2.
-            switch (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanMode)
+            switch (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanMode)
             {
                 case 0:
                     param.nScanMode = 2;
@@ -488,7 +488,7 @@ namespace WpfPanel3
             param.nScanDPI = 300;
             // The resolution comes from the selected list string, overwriting the 300 above. A
             // non-numeric string throws FormatException.
-            param.nScanDPI = Convert.ToInt32(Prescan.scanUI.m_strScanUI_ScanResolution[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanResolution ]);
+            param.nScanDPI = Convert.ToInt32(Prescan.scanUI.m_strScanUI_ScanResolution[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanResolution ]);
 
             param.nFileFormat = 0;
 
@@ -504,24 +504,24 @@ namespace WpfPanel3
             // File type 1 asks the device for format 1, which the comment below marks as BMP.
             // Types 2 to 5 scan format 0 and convert afterwards. Type 0 or an unknown value keeps
             // format 0 with no conversion.
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_FileType == 1) param.nFileFormat = 1;
-            else if (Prescan.scanUI.m_nRentelixIni_SettingSection_FileType == 2) //TIFF
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_FileType == 1) param.nFileFormat = 1;
+            else if (Prescan.scanUI.m_nMtwmIni_SettingSection_FileType == 2) //TIFF
             {
                 m_JPG2TiffConvert = true;
                 if (param.nScanMode == 0){ param.nScanMode = 1; m_Gray2OneBit = true; }
             }
-            else if (Prescan.scanUI.m_nRentelixIni_SettingSection_FileType == 3) //MULTI-TIFF
+            else if (Prescan.scanUI.m_nMtwmIni_SettingSection_FileType == 3) //MULTI-TIFF
             {
                 m_JPG2MultiTiffConvert = true;
             }            
-            else if (Prescan.scanUI.m_nRentelixIni_SettingSection_FileType == 4) //PDF
+            else if (Prescan.scanUI.m_nMtwmIni_SettingSection_FileType == 4) //PDF
             {
                 param.nFileFormat = 0;
                 m_JPG2MultiPDF = true;
-                if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanMode == 2) {m_BMP2JPGConvert = true; m_Gray2OneBit = true;}
+                if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanMode == 2) {m_BMP2JPGConvert = true; m_Gray2OneBit = true;}
                
             }
-            else if (Prescan.scanUI.m_nRentelixIni_SettingSection_FileType == 5) //PNG
+            else if (Prescan.scanUI.m_nMtwmIni_SettingSection_FileType == 5) //PNG
             {
                 param.nFileFormat = 0;
                 m_JPG2PNGConvert = true;
@@ -557,17 +557,17 @@ namespace WpfPanel3
             {
                 m_HighResolutionConvert = true;
                 param.nScanDPI = 1200;
-                if (Prescan.scanUI.m_nRentelixIni_SettingSection_FileType == 2) m_JPG2TiffConvert = true;
+                if (Prescan.scanUI.m_nMtwmIni_SettingSection_FileType == 2) m_JPG2TiffConvert = true;
             }
             
-            CScanSize scanSize = new CScanSize(param.nScanDPI, Prescan.scanUI.m_nRentelixIni_PreScanWidth, Prescan.scanUI.m_nRentelixIni_PreScanHeight, MaxPaperWidth, MaxPaperHeight);
+            CScanSize scanSize = new CScanSize(param.nScanDPI, Prescan.scanUI.m_nMtwmIni_PreScanWidth, Prescan.scanUI.m_nMtwmIni_PreScanHeight, MaxPaperWidth, MaxPaperHeight);
 
 
             // DPI / 100 is integer division, so 250 DPI scales by 2, not 2.5. For example, a width
             // of 850 at 300 DPI gives 2550, rounded down to 2544. MaxSize is only written to the
             // debug log.
-            MaxSize.Width = Prescan.scanUI.m_nRentelixIni_PreScanWidth * (param.nScanDPI / 100) / 8 * 8;
-            MaxSize.Height = Prescan.scanUI.m_nRentelixIni_PreScanHeight * (param.nScanDPI / 100) / 8 * 8;
+            MaxSize.Width = Prescan.scanUI.m_nMtwmIni_PreScanWidth * (param.nScanDPI / 100) / 8 * 8;
+            MaxSize.Height = Prescan.scanUI.m_nMtwmIni_PreScanHeight * (param.nScanDPI / 100) / 8 * 8;
 
             param.nScanArea_x1 = 0;
             param.nScanArea_y1 = 0;
@@ -577,7 +577,7 @@ namespace WpfPanel3
             // The ScanSize setting indexes this array, so values above 7 throw
             // IndexOutOfRangeException.
             String[] strScanSize = new String[8] { "Auto", "A4", "A5", "B5", "Letter", "Custom", "NameCard", "LongSheet" };
-            Rect CropSize = scanSize.ToCrop(strScanSize[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSize]);
+            Rect CropSize = scanSize.ToCrop(strScanSize[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize]);
 
             if (param.nScanSource == 0)
             {
@@ -616,16 +616,16 @@ namespace WpfPanel3
 
 
             // Auto-crop is on only for scan size 0, Auto.
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSize == 0) m_AutoCrop = true; else m_AutoCrop = false;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize == 0) m_AutoCrop = true; else m_AutoCrop = false;
             
 
-            param.nBrightness = Prescan.scanUI.m_nRentelixIni_SettingSection_Brightness;
-            param.nContrast = Prescan.scanUI.m_nRentelixIni_SettingSection_Contrast;
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_AutoBrightnessContrast == 1) param.bAutoBrightnessContrast = true; else param.bAutoBrightnessContrast = false;
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_UltrasonicMultiFeedDetection == 1) param.bUltrasonicDetect = true; else param.bUltrasonicDetect = false;
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_StopScanWhenOverlap == 1) param.bStopScanOverlap = true; else param.bStopScanOverlap = false;
+            param.nBrightness = Prescan.scanUI.m_nMtwmIni_SettingSection_Brightness;
+            param.nContrast = Prescan.scanUI.m_nMtwmIni_SettingSection_Contrast;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_AutoBrightnessContrast == 1) param.bAutoBrightnessContrast = true; else param.bAutoBrightnessContrast = false;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_UltrasonicMultiFeedDetection == 1) param.bUltrasonicDetect = true; else param.bUltrasonicDetect = false;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_StopScanWhenOverlap == 1) param.bStopScanOverlap = true; else param.bStopScanOverlap = false;
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_BlankPageRemoval == 1)
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_BlankPageRemoval == 1)
             {
                 param.bBlankPageRemoval = true;
                 m_AutoRemoveBlank = true;
@@ -635,7 +635,7 @@ namespace WpfPanel3
                 param.bBlankPageRemoval = false;
                 m_AutoRemoveBlank = false;
             }
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_AutoDeSkew == 1) 
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_AutoDeSkew == 1) 
             {
                 m_AutoDeskew = true;
             }
@@ -643,7 +643,7 @@ namespace WpfPanel3
             {
                 m_AutoDeskew = false;
             }
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_TextEnhanced == 1)
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_TextEnhanced == 1)
             {
                 m_TextEnhanced = true;
             }
@@ -654,20 +654,20 @@ namespace WpfPanel3
 
             param.bPreviewScan = false;
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource == 0)
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource == 0)
             {
             }
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource == 1)
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource == 1)
             {
             }
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource == 2)
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource == 2)
             {
             }
 
             Debug.WriteLine("Scan Source: {0:G}", param.nScanSource);
             Debug.WriteLine("Scan Mode: {0:G}", param.nScanMode);
-            Debug.WriteLine("Scan Size: {0:G}", Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSize);            
+            Debug.WriteLine("Scan Size: {0:G}", Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize);            
             Debug.WriteLine("Scan DPI: {0:G}", param.nScanDPI);
             Debug.WriteLine("Scan region <{0:G},{1:G}>-<{2:G},{3:G}>", param.nScanArea_x1, param.nScanArea_y1, param.nScanArea_x2, param.nScanArea_y2);
             Debug.WriteLine("Maxi region <{0:G},{1:G}>-<{2:G},{3:G}>", MaxSize.Left, MaxSize.Top, MaxSize.Width, MaxSize.Height);
@@ -713,7 +713,7 @@ namespace WpfPanel3
             // zero levels. Other modes use gamma 1.5, brightness 10 and contrast 16.
             if (m_TextEnhanced)
             {
-                if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanMode == 2)
+                if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanMode == 2)
                 {
                     nGamma = 0.5;
                     param.nBrightness = 0;
@@ -749,7 +749,7 @@ namespace WpfPanel3
             // afterwards through the conversion flags.
             if (param.nScanSource == 0)
             {
-                if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSize == 0)
+                if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize == 0)
                 {
                     m_AutoCrop = true;
                     m_AutoDeskew = true;
@@ -759,20 +759,20 @@ namespace WpfPanel3
                     {
                         param.nScanMode = 2;
                         param.nFileFormat = 0;
-                        if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanMode == 2) m_Gray2OneBit = true;
-                        if (Prescan.scanUI.m_nRentelixIni_SettingSection_FileType == 1) m_BMP2JPGConvert = true;                        
+                        if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanMode == 2) m_Gray2OneBit = true;
+                        if (Prescan.scanUI.m_nMtwmIni_SettingSection_FileType == 1) m_BMP2JPGConvert = true;                        
                     }
                 }
             }
 
             // Feeder source codes are offset by 16 for NameCard and by 32 for LongSheet. Simplex 4
             // becomes 20 or 36, and duplex 5 becomes 21 or 37. Flatbed stays 0.
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSize == 6) //NameCard
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize == 6) //NameCard
             {
                 if (param.nScanSource != 0) param.nScanSource = param.nScanSource + 16;
             }
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSize  == 7) //LongSheet
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize  == 7) //LongSheet
             {
                 if (param.nScanSource != 0) param.nScanSource = param.nScanSource + 32;
             }

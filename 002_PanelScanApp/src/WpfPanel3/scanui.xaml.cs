@@ -136,7 +136,7 @@ namespace WpfPanel3 {
         [DllImport("ADFSpi.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Auto)]
         public static extern int ADF_Close();
 
-        Localization local;
+        PanelScanApp.Localization local;
 
         /// <summary>
         /// Tracks whether a slider moved. It is set true by both ValueChanged handlers.
@@ -168,7 +168,7 @@ namespace WpfPanel3 {
 
         private void UpdateLocalizeUI()
         {
-            local = new Localization();
+            local = new PanelScanApp.Localization();
             lblExitScan.Content = local.GetString("strExit");
             imgExitScan.ToolTip = local.GetString("strExit");
             btnReset.Content = local.GetString("strReset");
