@@ -213,15 +213,15 @@ namespace WpfPanel3
                     ADF_Close();
                     // Flatbed preview: the preview image is shown in the selected mode and the
                     // dialog is closed. No image processing runs.
-                    if (m_bPreviewScan && Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "Flatbed")
+                    if (m_bPreviewScan && Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "Flatbed")
                     {
                         m_bIsFinishScan = true;
 
                         m_bPreviewScan = false;
                         int nScanMode = (int)SCAN_MODE.COLOR;
-                        if (Prescan.scanUI.m_strScanUI_ScanMode[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanMode] == "Color") nScanMode = (int)SCAN_MODE.COLOR;
-                        if (Prescan.scanUI.m_strScanUI_ScanMode[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanMode] == "Gray") nScanMode = (int)SCAN_MODE.GRAY;
-                        if (Prescan.scanUI.m_strScanUI_ScanMode[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanMode] == "B&W") nScanMode = (int)SCAN_MODE.BW;
+                        if (Prescan.scanUI.m_strScanUI_ScanMode[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanMode] == "Color") nScanMode = (int)SCAN_MODE.COLOR;
+                        if (Prescan.scanUI.m_strScanUI_ScanMode[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanMode] == "Gray") nScanMode = (int)SCAN_MODE.GRAY;
+                        if (Prescan.scanUI.m_strScanUI_ScanMode[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanMode] == "B&W") nScanMode = (int)SCAN_MODE.BW;
 
                         Prescan.previewUI.DisplayPreviewImage(nScanMode);
                         System.Threading.Thread.Sleep(500);
@@ -234,7 +234,7 @@ namespace WpfPanel3
                         Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
 
                     }
-                    else if (!m_bPreviewScan && Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "Flatbed")
+                    else if (!m_bPreviewScan && Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "Flatbed")
                     {
                         m_bIsFinishScan = true;
                         if (Prescan.scanningDlg != null)
@@ -247,8 +247,8 @@ namespace WpfPanel3
                             Prescan.scanUI.TerminateThread();
                         }
                     }
-                    else if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "ADF(Simplex)" ||
-                        Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "ADF(Duplex)")
+                    else if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "ADF(Simplex)" ||
+                        Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "ADF(Duplex)")
                     {
                         // Feeder pages are counted on both SCANNING and FINISH. ImageProcessing
                         // keeps polling until it has consumed this many files.
@@ -282,8 +282,8 @@ namespace WpfPanel3
                     // Cleared while pages keep arriving, so the processing loop does not stop
                     // early.
                     m_bIsFinishScan = false;
-                    if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "ADF(Simplex)" ||
-                        Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "ADF(Duplex)")
+                    if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "ADF(Simplex)" ||
+                        Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "ADF(Duplex)")
                     {
                         m_nADFScanCount++;
 
@@ -507,32 +507,32 @@ namespace WpfPanel3
             //get scan parameters
             param.nScanMode = (int)SCAN_MODE.COLOR;
             // The preview always scans in colour at the preview DPI over the full preview area.
-            param.nScanDPI = Prescan.scanUI.m_nRentelixIni_PreScanDpi;
+            param.nScanDPI = Prescan.scanUI.m_nMtwmIni_PreScanDpi;
             param.nScanSource = (int)SCAN_SOURCE.FB;
-            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "Flatbed") param.nScanSource = (int)SCAN_SOURCE.FB;
-            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "ADF(Simplex)") param.nScanSource = (int)SCAN_SOURCE.ADFF;
-            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "ADF(Duplex)") param.nScanSource = (int)SCAN_SOURCE.ADFT;
+            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "Flatbed") param.nScanSource = (int)SCAN_SOURCE.FB;
+            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "ADF(Simplex)") param.nScanSource = (int)SCAN_SOURCE.ADFF;
+            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "ADF(Duplex)") param.nScanSource = (int)SCAN_SOURCE.ADFT;
 
             param.nScanArea_x1 = 0;
             param.nScanArea_y1 = 0;
-            param.nScanArea_x2 = Prescan.scanUI.m_nRentelixIni_PreScanWidth;
-            param.nScanArea_y2 = Prescan.scanUI.m_nRentelixIni_PreScanHeight;
-            param.nBrightness = Prescan.scanUI.m_nRentelixIni_SettingSection_Brightness;
-            param.nContrast = Prescan.scanUI.m_nRentelixIni_SettingSection_Contrast;
+            param.nScanArea_x2 = Prescan.scanUI.m_nMtwmIni_PreScanWidth;
+            param.nScanArea_y2 = Prescan.scanUI.m_nMtwmIni_PreScanHeight;
+            param.nBrightness = Prescan.scanUI.m_nMtwmIni_SettingSection_Brightness;
+            param.nContrast = Prescan.scanUI.m_nMtwmIni_SettingSection_Contrast;
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_AutoBrightnessContrast == 1) param.bAutoBrightnessContrast = true;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_AutoBrightnessContrast == 1) param.bAutoBrightnessContrast = true;
             else param.bAutoBrightnessContrast = false;
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_UltrasonicMultiFeedDetection == 1) param.bUltrasonicDetect = true;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_UltrasonicMultiFeedDetection == 1) param.bUltrasonicDetect = true;
             else param.bUltrasonicDetect = false;
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_StopScanWhenOverlap == 1) param.bStopScanOverlap = true;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_StopScanWhenOverlap == 1) param.bStopScanOverlap = true;
             else param.bStopScanOverlap = false;
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_BlankPageRemoval == 1) param.bBlankPageRemoval = true;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_BlankPageRemoval == 1) param.bBlankPageRemoval = true;
             else param.bBlankPageRemoval = false;
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_TextEnhanced == 1)
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_TextEnhanced == 1)
             {
                 m_TextEnhanced = true;
             }
@@ -570,7 +570,7 @@ namespace WpfPanel3
 
             // The preview file goes to the scanner data folder under the preview file name, not to
             // the temp folder that ImageProcessing polls.
-            nResult = ADF_SetParameters(Prescan.scanUI.m_strLocalAppDataScannerDir, Prescan.scanUI.m_strRentelixIni_PreScanFile, param);
+            nResult = ADF_SetParameters(Prescan.scanUI.m_strLocalAppDataScannerDir, Prescan.scanUI.m_strMtwmIni_PreScanFile, param);
             nResult = ADF_StartScan(m_fScanningCallback);
 
             // m_bScanBusy is cleared by StopScan once ADF_StartScan has returned.
@@ -665,12 +665,12 @@ namespace WpfPanel3
             string strFileName = strYear + strMonth + strDay + "-" + strHour + strMinute + strSecond;
 
             param.nScanSource = (int)SCAN_SOURCE.FB;
-            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "Flatbed") param.nScanSource = (int)SCAN_SOURCE.FB;
-            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "ADF(Simplex)") param.nScanSource = (int)SCAN_SOURCE.ADFF;
-            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSource] == "ADF(Duplex)") param.nScanSource = (int)SCAN_SOURCE.ADFT;
+            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "Flatbed") param.nScanSource = (int)SCAN_SOURCE.FB;
+            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "ADF(Simplex)") param.nScanSource = (int)SCAN_SOURCE.ADFF;
+            if (Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "ADF(Duplex)") param.nScanSource = (int)SCAN_SOURCE.ADFT;
 
-            param.nBrightness = Prescan.scanUI.m_nRentelixIni_SettingSection_Brightness;
-            param.nContrast = Prescan.scanUI.m_nRentelixIni_SettingSection_Contrast;
+            param.nBrightness = Prescan.scanUI.m_nMtwmIni_SettingSection_Brightness;
+            param.nContrast = Prescan.scanUI.m_nMtwmIni_SettingSection_Contrast;
             if (param.nScanSource == (int)SCAN_SOURCE.FB)
             {
                 // On the flatbed the B&W threshold is 128 minus brightness, held to 0..255.
@@ -686,7 +686,7 @@ namespace WpfPanel3
             }
 
             param.nScanMode = (int)SCAN_MODE.COLOR;
-            switch (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanMode)
+            switch (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanMode)
             {
                 case 0:
                     {
@@ -714,7 +714,7 @@ namespace WpfPanel3
             param.nScanDPI = 300;
             // Convert.ToInt32 throws FormatException if the selected resolution text is not a
             // number.
-            param.nScanDPI = Convert.ToInt32(Prescan.scanUI.m_strScanUI_ScanResolution[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanResolution]);
+            param.nScanDPI = Convert.ToInt32(Prescan.scanUI.m_strScanUI_ScanResolution[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanResolution]);
                         
             m_HighResolutionConvert = false;
             // m_nResolution keeps the requested DPI and is used to stamp the saved files. The
@@ -727,13 +727,13 @@ namespace WpfPanel3
                 param.nScanDPI = 1200;
             }
 
-            CScanSize scanSize = new CScanSize(param.nScanDPI, Prescan.scanUI.m_nRentelixIni_PreScanWidth, Prescan.scanUI.m_nRentelixIni_PreScanHeight, nPaperWidth425, nPaperHeight592);
+            CScanSize scanSize = new CScanSize(param.nScanDPI, Prescan.scanUI.m_nMtwmIni_PreScanWidth, Prescan.scanUI.m_nMtwmIni_PreScanHeight, nPaperWidth425, nPaperHeight592);
             
             // nScanDPI / 100 is integer division, so 250 DPI counts as 2. The result is then
             // rounded down to a multiple of 8. A preview width of 425 at 300 DPI gives 1275, then
             // 1272.
-            rectPageSize.Width = (double)(Prescan.scanUI.m_nRentelixIni_PreScanWidth * (param.nScanDPI / 100) / SIZE_OFFSET * SIZE_OFFSET);
-            rectPageSize.Height = (double)(Prescan.scanUI.m_nRentelixIni_PreScanHeight * (param.nScanDPI / 100) / SIZE_OFFSET * SIZE_OFFSET);
+            rectPageSize.Width = (double)(Prescan.scanUI.m_nMtwmIni_PreScanWidth * (param.nScanDPI / 100) / SIZE_OFFSET * SIZE_OFFSET);
+            rectPageSize.Height = (double)(Prescan.scanUI.m_nMtwmIni_PreScanHeight * (param.nScanDPI / 100) / SIZE_OFFSET * SIZE_OFFSET);
             param.nScanArea_x1 = 0;
             param.nScanArea_y1 = 0;
             param.nScanArea_x2 = 0;
@@ -765,7 +765,7 @@ namespace WpfPanel3
             {
                 // The order must match the index stored for the scan size setting.
                 String[] strScanSize = { "Auto", "A4", "A5", "B5", "Letter", "Custom", "NameCard", "LongSheet" };
-                Rect rect = scanSize.ToCrop(strScanSize[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSize]);
+                Rect rect = scanSize.ToCrop(strScanSize[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize]);
                 param.nScanArea_x1 = 0;
                 param.nScanArea_y1 = 0;
                 // Here the cast covers the whole product, unlike the flatbed branch. The size is
@@ -775,20 +775,20 @@ namespace WpfPanel3
             }
 
             // The Auto size turns on auto crop for either source.
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSize == (int)(CSI.SCAN_SIZE.AUTO))
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize == (int)(CSI.SCAN_SIZE.AUTO))
                 m_AutoCrop = true;
             else m_AutoCrop = false;
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_AutoBrightnessContrast == 1) param.bAutoBrightnessContrast = true;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_AutoBrightnessContrast == 1) param.bAutoBrightnessContrast = true;
             else param.bAutoBrightnessContrast = false;
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_UltrasonicMultiFeedDetection == 1) param.bUltrasonicDetect = true;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_UltrasonicMultiFeedDetection == 1) param.bUltrasonicDetect = true;
             else param.bUltrasonicDetect = false;
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_StopScanWhenOverlap == 1) param.bStopScanOverlap = true;
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_StopScanWhenOverlap == 1) param.bStopScanOverlap = true;
             else param.bStopScanOverlap = false;
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_BlankPageRemoval == 1)
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_BlankPageRemoval == 1)
             {
                 param.bBlankPageRemoval = true;
                 m_AutoRemoveBlank = true;
@@ -799,7 +799,7 @@ namespace WpfPanel3
                 m_AutoRemoveBlank = false;
             }
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_AutoDeSkew == 1)
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_AutoDeSkew == 1)
             {
                 m_AutoDeskew = true;
             }
@@ -808,7 +808,7 @@ namespace WpfPanel3
                 m_AutoDeskew = false;
             }
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_TextEnhanced == 1)
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_TextEnhanced == 1)
             {
                 m_TextEnhanced = true;
             }
@@ -820,7 +820,7 @@ namespace WpfPanel3
             param.bPreviewScan = false;
             Debug.WriteLine("Scan Source: {0:G}", param.nScanSource);
             Debug.WriteLine("Scan Mode: {0:G}", param.nScanMode);
-            Debug.WriteLine("Scan Size: {0:G}", Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSize);
+            Debug.WriteLine("Scan Size: {0:G}", Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize);
             Debug.WriteLine("Scan DPI: {0:G}", param.nScanDPI);
             Debug.WriteLine("Scan X1: {0:G}", param.nScanArea_x1);
             Debug.WriteLine("Scan, Y1: {0:G}", param.nScanArea_y1);
@@ -882,7 +882,7 @@ namespace WpfPanel3
                         
             if (param.nScanSource == (int)SCAN_SOURCE.FB)
             {
-                if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSize == (int)CSI.SCAN_SIZE.AUTO)
+                if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize == (int)CSI.SCAN_SIZE.AUTO)
                 {
                     // rectPageSize always starts at 0,0. Crop, deskew and blank removal are
                     // cleared when the scan area is not exactly the full page area.
@@ -900,13 +900,13 @@ namespace WpfPanel3
             }
 
             // The manga sizes shift the source value by an offset, for feeder sources only.
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSize == (int)CSI.SCAN_SIZE.MANGA_P)
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize == (int)CSI.SCAN_SIZE.MANGA_P)
             {
                 if (param.nScanSource != (int)SCAN_SOURCE.FB)
                     param.nScanSource += (int)SCAN_SOURCE.OFFSET_MAGA_P;
             }
 
-            if (Prescan.scanUI.m_nRentelixIni_SettingSection_ScanSize == (int)CSI.SCAN_SIZE.MANGA_L)
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize == (int)CSI.SCAN_SIZE.MANGA_L)
             {
                 if (param.nScanSource != (int)SCAN_SOURCE.FB)
                     param.nScanSource += (int)SCAN_SOURCE.OFFSET_MAGA_L;
@@ -1095,7 +1095,7 @@ namespace WpfPanel3
                             // list.
                             if (m_HighResolutionConvert)
                             {
-                                int nRes = Convert.ToInt32(Prescan.scanUI.m_strScanUI_ScanResolution[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanResolution]);
+                                int nRes = Convert.ToInt32(Prescan.scanUI.m_strScanUI_ScanResolution[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanResolution]);
                                 originImg = imageProcess.CreateLargeScaleImage(originImg, nRes);
                                 if (m_ScanMode == (int)SCAN_MODE.BW)
                                 {
@@ -1169,7 +1169,7 @@ namespace WpfPanel3
                         else if (m_HighResolutionConvert)
                         {
                             Debug.WriteLine("High Resolution convert.");
-                            int nRes = Convert.ToInt32(Prescan.scanUI.m_strScanUI_ScanResolution[Prescan.scanUI.m_nRentelixIni_SettingSection_ScanResolution]);
+                            int nRes = Convert.ToInt32(Prescan.scanUI.m_strScanUI_ScanResolution[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanResolution]);
                             originImg = imageProcess.CreateLargeScaleImage(src, nRes);
                             if (m_ScanMode == (int)SCAN_MODE.BW)
                             {

@@ -60,6 +60,7 @@ namespace WpfPanel3
         private String m_strMtwmIni_DSSectionName;
         private String m_strScanUILanguage;
         private String m_strScanUITitle;
+        private System.Threading.Mutex m_ScanUIMutex;
         private int m_nMtwmIni_SupportModeCount;
         private String m_strMtwmIni_SupportMode;
         internal String[] m_strScanUI_ScanMode;
@@ -230,6 +231,8 @@ namespace WpfPanel3
                 
                 res = GetPrivateProfileString(m_strMtwmIni_DSSectionName, "UITitle", "", sbIni, 255, m_strMtwmIni);
                 m_strScanUITitle = sbIni.ToString();
+                // ScanUICOM's ConnectScanner looks for this mutex to tell that the window is open.
+                m_ScanUIMutex = new System.Threading.Mutex(false, "New_ScanUI_" + m_strScanUITitle);
 
                 // read adf duplex flag
                 res = GetPrivateProfileString(m_strMtwmIni_DSSectionName, "ADFDuplex", "", sbIni, 255, m_strMtwmIni);
