@@ -13,6 +13,7 @@ using System.Linq;
 using System.Reflection;
 using System.Resources;
 using WpfPanel3;
+using PanelScanApp;
 using System.Windows.Threading;
 
 namespace HotKeyApp

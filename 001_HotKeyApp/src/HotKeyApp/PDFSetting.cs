@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Globalization;
 using System.Reflection;
 using System.Resources;
+using PanelScanApp;
 
 
 namespace HotKeyApp
@@ -19,8 +20,16 @@ namespace HotKeyApp
         private bool m_IsUltrasonicEnable = false;
         private bool m_IsDuplex = true;
         private bool m_IsOCRReady = false;
-        public PDFSetting()
+        // The ini section edited: PDFSettings here, WordSettings for WordSetting.
+        private string m_strSection;
+
+        public PDFSetting() : this("PDFSettings")
+        {
+        }
+
+        protected PDFSetting(string strSection)
         {            
+            m_strSection = strSection;
             InitializeComponent();
        
             // This must run before SetupUIControlContent and DefaultSettings, because both read
@@ -33,7 +42,7 @@ namespace HotKeyApp
             string DllPath = AppDomain.CurrentDomain.BaseDirectory.ToString();
             DllPath = Path.Combine(DllPath, "HotKeySetting.ini");
             // The settings file lives next to the executable and is shared with the rest of the
-            // program through the ScannerSettings and PDFSettings sections.
+            // program through the ScannerSettings section and the one edited here.
             ini = new IniFile(DllPath);
 
             String ppath = string.Empty;
@@ -80,73 +89,73 @@ namespace HotKeyApp
 
             // initial the item selection from ini
             // source
-            iStateIndex = ini.IniReadValueNum("PDFSettings", "ScanSource");
+            iStateIndex = ini.IniReadValueNum(m_strSection, "ScanSource");
             // Without duplex the source list holds only Flatbed and ADF Simplex, so a stored index
             // of 2 cannot be selected.
             if (iStateIndex == 2 && m_IsDuplex == false)
             {
                 comboBox_scanSource.SelectedIndex = 1;
-                ini.IniWriteValue("PDFSettings", "ScanSource", "0");
+                ini.IniWriteValue(m_strSection, "ScanSource", "0");
             }
             else
                 comboBox_scanSource.SelectedIndex =  iStateIndex;
 
             // scan mode
-            iStateIndex = ini.IniReadValueNum("PDFSettings", "ScanMode");
+            iStateIndex = ini.IniReadValueNum(m_strSection, "ScanMode");
             comboBox_scanMode.SelectedIndex = iStateIndex;  
 
             // scan size
-            iStateIndex = ini.IniReadValueNum("PDFSettings", "ScanSize");
+            iStateIndex = ini.IniReadValueNum(m_strSection, "ScanSize");
             comboBox_scanSize.SelectedIndex = iStateIndex;
 
             // scan resolution
-            iStateIndex = ini.IniReadValueNum("PDFSettings", "ScanResolution");
+            iStateIndex = ini.IniReadValueNum(m_strSection, "ScanResolution");
             comboBox_scanResolution.SelectedIndex = iStateIndex;
 
-            ppath = ini.IniReadValue("PDFSettings", "SavePath");
+            ppath = ini.IniReadValue(m_strSection, "SavePath");
             if (ppath == string.Empty)
             {
                 // An empty save path falls back to the user's Documents folder and is persisted
                 // right away.
                 ppath = Environment.GetFolderPath(
             Environment.SpecialFolder.Personal);
-                ini.IniWriteValue("PDFSettings", "SavePath", ppath);        
+                ini.IniWriteValue(m_strSection, "SavePath", ppath);        
             }
 
-            ocr_state = ini.IniReadValue("PDFSettings", "OCR_State");
+            ocr_state = ini.IniReadValue(m_strSection, "OCR_State");
             if (ocr_state == string.Empty)
             {
                 ocr_state = "0";
-                ini.IniWriteValue("PDFSettings", "OCR_State", ocr_state);
+                ini.IniWriteValue(m_strSection, "OCR_State", ocr_state);
             }
 
-            ocr_lang = ini.IniReadValue("PDFSettings", "OCR_Lang");
+            ocr_lang = ini.IniReadValue(m_strSection, "OCR_Lang");
             if (ocr_lang == string.Empty)
             {
                 ocr_lang = "English";
-                ini.IniWriteValue("PDFSettings", "OCR_Lang", ocr_lang);
+                ini.IniWriteValue(m_strSection, "OCR_Lang", ocr_lang);
             }
 
             // Populate controls
             textFilePath.Text = ppath;
 
 
-            if (ini.IniReadValueNum("PDFSettings", "UltrasonicDetect") == 1)
+            if (ini.IniReadValueNum(m_strSection, "UltrasonicDetect") == 1)
                 checkBox_MultiFeed.CheckState = CheckState.Checked;
             else
                 checkBox_MultiFeed.CheckState = CheckState.Unchecked;
 
-            if (ini.IniReadValueNum("PDFSettings", "RemoveBlankPage") == 1)
+            if (ini.IniReadValueNum(m_strSection, "RemoveBlankPage") == 1)
                 checkBox_BlankRemoval.CheckState = CheckState.Checked;
             else
                 checkBox_BlankRemoval.CheckState = CheckState.Unchecked;
 
-            if (ini.IniReadValueNum("PDFSettings", "Deskew") == 1)
+            if (ini.IniReadValueNum(m_strSection, "Deskew") == 1)
                 checkBox_Deskew.CheckState = CheckState.Checked;
             else
                 checkBox_Deskew.CheckState = CheckState.Unchecked;
 
-            if (ini.IniReadValueNum("PDFSettings", "TextEnhance") == 1)
+            if (ini.IniReadValueNum(m_strSection, "TextEnhance") == 1)
                 checkBox_TextEnhance.CheckState = CheckState.Checked;
             else
                 checkBox_TextEnhance.CheckState = CheckState.Unchecked;
@@ -289,29 +298,29 @@ namespace HotKeyApp
         private void DefaultSettings()
         {
 
-            ini.IniWriteValue("PDFSettings", "ScanSource", "0");
-            ini.IniWriteValue("PDFSettings", "ScanSourceString", rm.GetString("strFlatbed"));
+            ini.IniWriteValue(m_strSection, "ScanSource", "0");
+            ini.IniWriteValue(m_strSection, "ScanSourceString", rm.GetString("strFlatbed"));
 
-            ini.IniWriteValue("PDFSettings", "ScanMode", "0");
-            ini.IniWriteValue("PDFSettings", "ScanModeString", rm.GetString("strColor"));
+            ini.IniWriteValue(m_strSection, "ScanMode", "0");
+            ini.IniWriteValue(m_strSection, "ScanModeString", rm.GetString("strColor"));
 
-            ini.IniWriteValue("PDFSettings", "ScanSize", "1");
-            ini.IniWriteValue("PDFSettings", "ScanSizeString", "A4");
+            ini.IniWriteValue(m_strSection, "ScanSize", "1");
+            ini.IniWriteValue(m_strSection, "ScanSizeString", "A4");
 
-            ini.IniWriteValue("PDFSettings", "ScanResolution", "1");
-            ini.IniWriteValue("PDFSettings", "ScanResolutionString", "200 dpi");
+            ini.IniWriteValue(m_strSection, "ScanResolution", "1");
+            ini.IniWriteValue(m_strSection, "ScanResolutionString", "200 dpi");
 
             string ppath = Environment.GetFolderPath(
             Environment.SpecialFolder.Personal);
-            ini.IniWriteValue("PDFSettings", "SavePath", ppath);
+            ini.IniWriteValue(m_strSection, "SavePath", ppath);
 
-            ini.IniWriteValue("PDFSettings", "OCR_Lang", "English");
-            ini.IniWriteValue("PDFSettings", "OCR_State", "1");
+            ini.IniWriteValue(m_strSection, "OCR_Lang", "English");
+            ini.IniWriteValue(m_strSection, "OCR_State", "1");
 
-            ini.IniWriteValue("PDFSettings", "UltrasonicDetect", "0");
-            ini.IniWriteValue("PDFSettings", "RemoveBlankPage", "0");
-            ini.IniWriteValue("PDFSettings", "Deskew", "0");
-            ini.IniWriteValue("PDFSettings", "TextEnhance", "0");
+            ini.IniWriteValue(m_strSection, "UltrasonicDetect", "0");
+            ini.IniWriteValue(m_strSection, "RemoveBlankPage", "0");
+            ini.IniWriteValue(m_strSection, "Deskew", "0");
+            ini.IniWriteValue(m_strSection, "TextEnhance", "0");
         }
 
         /// <summary>
@@ -324,49 +333,49 @@ namespace HotKeyApp
             // Write to ini file 
 
             // Scan source            
-            ini.IniWriteValue("PDFSettings", "ScanSource", comboBox_scanSource.SelectedIndex.ToString());
-            ini.IniWriteValue("PDFSettings", "ScanSourceString", comboBox_scanSource.Text);
+            ini.IniWriteValue(m_strSection, "ScanSource", comboBox_scanSource.SelectedIndex.ToString());
+            ini.IniWriteValue(m_strSection, "ScanSourceString", comboBox_scanSource.Text);
 
             // Scan mode 
-            ini.IniWriteValue("PDFSettings", "ScanMode", comboBox_scanMode.SelectedIndex.ToString());
-            ini.IniWriteValue("PDFSettings", "ScanModeString", comboBox_scanMode.Text);
+            ini.IniWriteValue(m_strSection, "ScanMode", comboBox_scanMode.SelectedIndex.ToString());
+            ini.IniWriteValue(m_strSection, "ScanModeString", comboBox_scanMode.Text);
 
             // Scan size
-            ini.IniWriteValue("PDFSettings", "ScanSize", comboBox_scanSize.SelectedIndex.ToString());
-            ini.IniWriteValue("PDFSettings", "ScanSizeString", comboBox_scanSize.Text);
+            ini.IniWriteValue(m_strSection, "ScanSize", comboBox_scanSize.SelectedIndex.ToString());
+            ini.IniWriteValue(m_strSection, "ScanSizeString", comboBox_scanSize.Text);
 
             // Scan resolution
-            ini.IniWriteValue("PDFSettings", "ScanResolution", comboBox_scanResolution.SelectedIndex.ToString());
-            ini.IniWriteValue("PDFSettings", "ScanResolutionString", comboBox_scanResolution.Text);
+            ini.IniWriteValue(m_strSection, "ScanResolution", comboBox_scanResolution.SelectedIndex.ToString());
+            ini.IniWriteValue(m_strSection, "ScanResolutionString", comboBox_scanResolution.Text);
 
-            ini.IniWriteValue("PDFSettings", "SavePath", textFilePath.Text);
+            ini.IniWriteValue(m_strSection, "SavePath", textFilePath.Text);
 
-            ini.IniWriteValue("PDFSettings", "OCR_Lang", comboBox_Lang.Text);
+            ini.IniWriteValue(m_strSection, "OCR_Lang", comboBox_Lang.Text);
 
             if (checkBox_ocrPDF.CheckState == CheckState.Checked)
-                ini.IniWriteValue("PDFSettings", "OCR_State", "1");
+                ini.IniWriteValue(m_strSection, "OCR_State", "1");
             else
-                ini.IniWriteValue("PDFSettings", "OCR_State", "0");
+                ini.IniWriteValue(m_strSection, "OCR_State", "0");
 
             if (checkBox_MultiFeed.CheckState == CheckState.Checked)
-                ini.IniWriteValue("PDFSettings", "UltrasonicDetect", "1");
+                ini.IniWriteValue(m_strSection, "UltrasonicDetect", "1");
             else
-                ini.IniWriteValue("PDFSettings", "UltrasonicDetect", "0");
+                ini.IniWriteValue(m_strSection, "UltrasonicDetect", "0");
 
             if (checkBox_BlankRemoval.CheckState == CheckState.Checked)
-                ini.IniWriteValue("PDFSettings", "RemoveBlankPage", "1");
+                ini.IniWriteValue(m_strSection, "RemoveBlankPage", "1");
             else
-                ini.IniWriteValue("PDFSettings", "RemoveBlankPage", "0");
+                ini.IniWriteValue(m_strSection, "RemoveBlankPage", "0");
 
             if (checkBox_Deskew.CheckState == CheckState.Checked)
-                ini.IniWriteValue("PDFSettings", "Deskew", "1");
+                ini.IniWriteValue(m_strSection, "Deskew", "1");
             else
-                ini.IniWriteValue("PDFSettings", "Deskew", "0");
+                ini.IniWriteValue(m_strSection, "Deskew", "0");
 
             if (checkBox_TextEnhance.CheckState == CheckState.Checked)
-                ini.IniWriteValue("PDFSettings", "TextEnhance", "1");
+                ini.IniWriteValue(m_strSection, "TextEnhance", "1");
             else
-                ini.IniWriteValue("PDFSettings", "TextEnhance", "0");
+                ini.IniWriteValue(m_strSection, "TextEnhance", "0");
 
         }
         // Setup dynamic user UI strings to current user display language

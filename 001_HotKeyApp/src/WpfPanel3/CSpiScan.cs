@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.IO;
 using System.Drawing;
 using HotKeyApp;
+using PanelScanApp;
 
 
 namespace WpfPanel3

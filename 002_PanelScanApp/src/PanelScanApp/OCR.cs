@@ -46,6 +46,22 @@ namespace PanelScanApp
         }
 
         public bool InitSettings(ref System.Windows.Controls.ComboBox lang_ComboBox)
+        {
+            System.Windows.Controls.ComboBox comboBox = lang_ComboBox;
+            return InitSettings(lang_ComboBox.Items, delegate { comboBox.SelectedIndex = 0; });
+        }
+
+        public bool InitSettings(ref System.Windows.Forms.ComboBox lang_ComboBox)
+        {
+            System.Windows.Forms.ComboBox comboBox = lang_ComboBox;
+            return InitSettings(lang_ComboBox.Items, delegate { comboBox.SelectedIndex = 0; });
+        }
+
+        /// <summary>
+        /// Fills a WPF or Windows Forms combo box's items with the recognition languages and
+        /// selects the first.
+        /// </summary>
+        private bool InitSettings(System.Collections.IList langItems, Action selectFirst)
         {          
             // GetName is called only to see whether the native library loads. The name itself is
             // unused, and any exception here means recognition is unavailable.
@@ -79,10 +95,10 @@ namespace PanelScanApp
                     foreach (string lang in langList)
                     {
                         if (lang != String.Empty)
-                            lang_ComboBox.Items.Add(lang);
+                            langItems.Add(lang);
                     }
                 }
-                lang_ComboBox.SelectedIndex = 0;
+                selectFirst();
                 return true;
             }
             catch (System.BadImageFormatException err)
