@@ -2,7 +2,7 @@
  * writes pages of a generated document (white paper with dark lines of "text") into the folder
  * given to ADF_SetParameters, so that the programs' scanning paths run under Linux.
  * ADFSPI_SHEETS: how many sheets the feeder holds (default 1; 0 means no paper).
- * ADFSPI_KEY: which device button GetKeyStatus reports as pressed (default 0, none). */
+ * ADFSPI_KEY: the device button GetKeyStatus reports pressed, once (default 0, none). */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -44,10 +44,14 @@ int ADF_SetGamma(void *table) { return table != NULL; }
 int EjectPaper(void) { return 1; }
 int ADF_StopScan(void) { g_stop = 1; return 1; }
 
+/* The button in ADFSPI_KEY (decimal or 0x hex: 0x10 Scan, 0x04 PDF, 0x01 panel) is reported
+ * once, as one press, and 0 after it. */
 int GetKeyStatus(unsigned char *key)
 {
+    static int pressed;
     const char *env = getenv("ADFSPI_KEY");
-    *key = (unsigned char)(env ? atoi(env) : 0);
+    *key = (unsigned char)(env && !pressed ? strtol(env, NULL, 0) : 0);
+    pressed = pressed || *key;
     return 1;
 }
 

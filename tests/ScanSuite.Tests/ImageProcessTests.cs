@@ -53,6 +53,28 @@ namespace ScanSuite.Tests
         }
 
         [Fact]
+        public void One_feeder_page_is_written_processed_and_a_blank_one_is_left_out()
+        {
+            using (Scratch scratch = new Scratch())
+            {
+                ImageProcess process = new ImageProcess();
+                string written = Path.Combine(scratch.Root, "written.jpg"), blank = Path.Combine(scratch.Root, "blank.jpg");
+                Page(800, 1000, new Rectangle(150, 150, 500, 700), 0, Color.FromArgb(30, 30, 30)).Save(written, ImageFormat.Jpeg);
+                Page(800, 1000, new Rectangle(0, 0, 800, 1000), 0, Color.White, false).Save(blank, ImageFormat.Jpeg);
+
+                Assert.Equal(0, process.vImageProcessForOneImage(written, written + ".out.jpg", true, false, true));
+                Assert.Equal(1, process.vImageProcessForOneImage(blank, blank + ".out.jpg", true, false, true));
+
+                Assert.False(File.Exists(blank + ".out.jpg"));
+                using (Bitmap page = new Bitmap(written + ".out.jpg"))
+                {
+                    Assert.Equal(ImageFormat.Jpeg, page.RawFormat);
+                    Assert.InRange(page.Width, 490, 520);
+                }
+            }
+        }
+
+        [Fact]
         public void Blank_and_written_pages_are_told_apart()
         {
             ImageProcess process = new ImageProcess();
