@@ -1,6 +1,7 @@
 // Stand-in for the outside WPF control DAP.Adorners.CroppingAdorner, written from its callers:
-// a crop rectangle over an element, moved by dragging inside it and resized from its corners,
-// with the area outside it shaded by Fill. CropChanged is raised while the rectangle changes.
+// a crop rectangle over an element, resized by dragging its corners, with the area outside it
+// shaded by Fill. CropChanged is raised while the rectangle changes. Presses inside the
+// rectangle go through to the element, whose handlers move the frame.
 using System;
 using System.Windows;
 using System.Windows.Documents;
@@ -17,10 +18,9 @@ namespace DAP.Adorners
         private const double HandleSize = 8;
         private Rect m_rcClip;
         private Brush m_brFill = new SolidColorBrush(Color.FromArgb(110, 0, 0, 0));
-        // The corner being dragged (0 top-left, 1 top-right, 2 bottom-right, 3 bottom-left), 4
-        // for the whole rectangle, -1 for none.
+        // The corner being dragged (0 top-left, 1 top-right, 2 bottom-right, 3 bottom-left), -1
+        // for none.
         private int m_nDrag = -1;
-        private Point m_ptLast;
 
         public CroppingAdorner(UIElement adornedElement, Rect rcInit) : base(adornedElement)
         {
@@ -55,19 +55,18 @@ namespace DAP.Adorners
             Geometry outside = new CombinedGeometry(GeometryCombineMode.Exclude, new RectangleGeometry(rcAll), new RectangleGeometry(m_rcClip));
             Pen pen = new Pen(Brushes.White, 1);
             dc.DrawGeometry(m_brFill, null, outside);
-            // Transparent, not empty, so that a press inside the rectangle reaches the adorner.
-            dc.DrawRectangle(Brushes.Transparent, pen, m_rcClip);
+            dc.DrawRectangle(null, pen, m_rcClip);
             foreach (Point pt in Corners())
                 dc.DrawRectangle(Brushes.White, pen, new Rect(pt.X - HandleSize / 2, pt.Y - HandleSize / 2, HandleSize, HandleSize));
         }
 
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            m_ptLast = e.GetPosition(this);
+            Point pt = e.GetPosition(this);
             Point[] corners = Corners();
-            m_nDrag = m_rcClip.Contains(m_ptLast) ? 4 : -1;
+            m_nDrag = -1;
             for (int i = 0; i < corners.Length; i++)
-                if ((corners[i] - m_ptLast).Length <= HandleSize) m_nDrag = i;
+                if ((corners[i] - pt).Length <= HandleSize) m_nDrag = i;
             if (m_nDrag >= 0)
             {
                 CaptureMouse();
@@ -81,21 +80,11 @@ namespace DAP.Adorners
             Point pt = e.GetPosition(this);
             Size size = AdornedElement.RenderSize;
             pt = new Point(Math.Max(0, Math.Min(size.Width, pt.X)), Math.Max(0, Math.Min(size.Height, pt.Y)));
-            if (m_nDrag == 4)
-            {
-                double x = Math.Max(0, Math.Min(size.Width - m_rcClip.Width, m_rcClip.X + pt.X - m_ptLast.X));
-                double y = Math.Max(0, Math.Min(size.Height - m_rcClip.Height, m_rcClip.Y + pt.Y - m_ptLast.Y));
-                m_rcClip = new Rect(x, y, m_rcClip.Width, m_rcClip.Height);
-            }
-            else
-            {
-                // The corner opposite the dragged one stays where it is.
-                m_rcClip = new Rect(Corners()[(m_nDrag + 2) % 4], pt);
-                Point[] corners = Corners();
-                for (int i = 0; i < 4; i++)
-                    if ((corners[i] - pt).Length < 0.001) m_nDrag = i;
-            }
-            m_ptLast = pt;
+            // The corner opposite the dragged one stays where it is; the dragged one may cross it.
+            m_rcClip = new Rect(Corners()[(m_nDrag + 2) % 4], pt);
+            Point[] corners = Corners();
+            for (int i = 0; i < 4; i++)
+                if ((corners[i] - pt).Length < 0.001) m_nDrag = i;
             InvalidateVisual();
             RaiseEvent(new RoutedEventArgs(CropChangedEvent, this));
         }
