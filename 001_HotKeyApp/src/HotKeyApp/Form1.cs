@@ -2161,7 +2161,6 @@ namespace HotKeyApp
             }
         }
 
-
         private System.ComponentModel.IContainer components = null;
 
         protected override void Dispose(bool disposing)
