@@ -53,7 +53,8 @@ namespace PanelScanApp
         }
 
         /// <summary>
-        /// Shows the mail program's new message; returns the MAPI result (0 for success).
+        /// Shows the mail program's new message, or asks the user to set one up when none takes it;
+        /// returns the MAPI result (0 for success).
         /// </summary>
         public int SendMailPopup(string strSubject, string strBody)
         {
@@ -72,7 +73,10 @@ namespace PanelScanApp
             }
             try
             {
-                return MAPISendMail(IntPtr.Zero, IntPtr.Zero, message, MAPI_LOGON_UI | MAPI_DIALOG, 0);
+                int nResult = MAPISendMail(IntPtr.Zero, IntPtr.Zero, message, MAPI_LOGON_UI | MAPI_DIALOG, 0);
+                if (nResult > 1) // 1 is the user's cancel; above it no mail client took the message
+                    System.Windows.MessageBox.Show(new Localization().GetString("strConfigureEmailClient"));
+                return nResult;
             }
             finally
             {

@@ -2377,7 +2377,7 @@ namespace WpfPanel3
             {
                 Debug.WriteLine(e.ToString());
                 Thread.Sleep(1000);
-                Close();
+                this.Dispatcher.BeginInvoke(new Action(() => Close()));
             }
             catch (Exception e)
             {
