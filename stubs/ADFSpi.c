@@ -2,7 +2,8 @@
  * writes pages of a generated document (white paper with dark lines of "text") into the folder
  * given to ADF_SetParameters, so that the programs' scanning paths run under Linux.
  * ADFSPI_SHEETS: how many sheets the feeder holds (default 1; 0 means no paper).
- * ADFSPI_KEY: the device button GetKeyStatus reports pressed, once (default 0, none). */
+ * ADFSPI_KEY: the device button GetKeyStatus reports pressed, once, on its second poll
+ * (default 0, none). */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -45,13 +46,13 @@ int EjectPaper(void) { return 1; }
 int ADF_StopScan(void) { g_stop = 1; return 1; }
 
 /* The button in ADFSPI_KEY (decimal or 0x hex: 0x10 Scan, 0x04 PDF, 0x01 panel) is reported
- * once, as one press, and 0 after it. */
+ * once, as one press on the second poll (a poller takes the first status as its starting
+ * state), and 0 on every other. */
 int GetKeyStatus(unsigned char *key)
 {
-    static int pressed;
+    static int polls;
     const char *env = getenv("ADFSPI_KEY");
-    *key = (unsigned char)(env && !pressed ? strtol(env, NULL, 0) : 0);
-    pressed = pressed || *key;
+    *key = (unsigned char)(env && ++polls == 2 ? strtol(env, NULL, 0) : 0);
     return 1;
 }
 
@@ -160,7 +161,8 @@ int ADF_StartScan(PFSCANNINGCALLBACK callback)
         int ok = g_param.nFileFormat == 1 ? write_bmp(file, w, h, color, page) : write_jpeg(file, w, h, color, page);
         if (!ok) { if (callback) callback(8, ""); return 6; }
         int last = page == pages || g_stop;
-        if (callback) callback(last ? 0 : 1, file);
+        const char *base = strrchr(file, '/');   /* the callers take the bare file name */
+        if (callback) callback(last ? 0 : 1, base ? base + 1 : file);
         if (last) break;
     }
     return 1;

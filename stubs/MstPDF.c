@@ -1,12 +1,14 @@
 /* Small working replacement for the MstPDF library: MakePDF writes a real PDF with one page per
- * image (JPEG, BMP or TIFF). JPEG files are embedded as they are; the others are decoded and
- * re-encoded as JPEG. Each page is sized from the image's pixels and resolution. */
+ * image (JPEG, BMP, PNG, or each page of a TIFF). JPEG files are embedded as they are; the others
+ * are decoded and re-encoded as JPEG. Each page is sized from the image's pixels and resolution.
+ * The callers' Windows paths are taken with '\' as '/'; with no readable page no file is written. */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <jpeglib.h>
 #include <tiffio.h>
+#include <png.h>
 
 typedef void (*PFCALLBACK)(int32_t nStatus, int32_t nTotal);
 
@@ -75,6 +77,15 @@ static void encode_rgb(PAGE_IMAGE *img, unsigned char *rgb, int w, int h, int dp
     img->dpi = dpi;
 }
 
+/* The callers build Windows paths: each '\' becomes '/'. */
+char *unix_path(const char *path)
+{
+    char *p = strdup(path ? path : "");
+    for (char *c = p; *c; c++) if (*c == '\\') *c = '/';
+    return p;
+}
+
+static uint32_t be32(const unsigned char *p) { return (uint32_t)p[0] << 24 | p[1] << 16 | p[2] << 8 | p[3]; }
 static uint32_t le32(const unsigned char *p) { return p[0] | p[1] << 8 | p[2] << 16 | (uint32_t)p[3] << 24; }
 
 /* Uncompressed BMP of 1, 8, 24 or 32 bits per pixel. */
@@ -106,11 +117,31 @@ static int load_bmp(PAGE_IMAGE *img, unsigned char *file, unsigned long size)
     return 1;
 }
 
-/* The first page of a TIFF, through libtiff. */
-static int load_tiff(PAGE_IMAGE *img, const char *path)
+/* A PNG through libpng, transparent parts on white; the resolution from its pHYs chunk. */
+static int load_png(PAGE_IMAGE *img, unsigned char *file, unsigned long size)
+{
+    png_image png;
+    memset(&png, 0, sizeof png);
+    png.version = PNG_IMAGE_VERSION;
+    if (!png_image_begin_read_from_memory(&png, file, size)) return 0;
+    png.format = PNG_FORMAT_RGB;
+    unsigned char *rgb = malloc(PNG_IMAGE_SIZE(png));
+    memset(rgb, 255, PNG_IMAGE_SIZE(png));
+    int ok = png_image_finish_read(&png, NULL, rgb, 0, NULL), dpi = 0;
+    for (unsigned long at = 8; at + 12 <= size; at += 12 + be32(file + at))
+        if (memcmp(file + at + 4, "pHYs", 4) == 0 && at + 17 <= size && file[at + 16] == 1)
+            dpi = (int)(be32(file + at + 8) * 254 / 10000.0 + 0.5);
+    if (ok) encode_rgb(img, rgb, (int)png.width, (int)png.height, dpi);
+    free(rgb);
+    return ok;
+}
+
+/* Page number 'page' (0 first) of a TIFF, through libtiff. */
+static int load_tiff(PAGE_IMAGE *img, const char *path, int page)
 {
     TIFF *tif = TIFFOpen(path, "r");
     if (!tif) return 0;
+    if (!TIFFSetDirectory(tif, (tdir_t)page)) { TIFFClose(tif); return 0; }
     uint32_t w = 0, h = 0;
     float xres = 0;
     TIFFGetField(tif, TIFFTAG_IMAGEWIDTH, &w);
@@ -133,20 +164,22 @@ static int load_tiff(PAGE_IMAGE *img, const char *path)
     return ok;
 }
 
-static int load_page(PAGE_IMAGE *img, const char *path)
+/* Page number 'page' (0 first) of an image file; only a TIFF has more than one. */
+static int load_page(PAGE_IMAGE *img, const char *path, int page)
 {
     unsigned long size = 0;
     unsigned char *file = read_file(path, &size);
     int ok = 0;
     memset(img, 0, sizeof *img);
     if (!file) return 0;
-    if (size > 2 && file[0] == 0xFF && file[1] == 0xD8) {
+    if (size > 2 && file[0] == 0xFF && file[1] == 0xD8 && page == 0) {
         img->data = file;
         img->size = size;
         return jpeg_info(img);
     }
-    if (size > 2 && file[0] == 'B' && file[1] == 'M') ok = load_bmp(img, file, size);
-    else ok = load_tiff(img, path);
+    if (size > 8 && memcmp(file, "\x89PNG", 4) == 0) ok = page == 0 && load_png(img, file, size);
+    else if (size > 2 && file[0] == 'B' && file[1] == 'M') ok = page == 0 && load_bmp(img, file, size);
+    else ok = load_tiff(img, path, page);
     free(file);
     return ok;
 }
@@ -154,20 +187,19 @@ static int load_page(PAGE_IMAGE *img, const char *path)
 /* Writes the pages of a '|'-separated file list into one PDF; cb gets each page's index. */
 int write_pdf(const char *list, const char *pdf_path, PFCALLBACK cb)
 {
-    char *files = strdup(list ? list : ""), *save = NULL;
+    char *files = unix_path(list), *out = unix_path(pdf_path), *save = NULL;
     char *names[4096];
-    int total = 0;
+    int total = 0, pages = 0, room = 0;
     for (char *p = strtok_r(files, "|", &save); p && total < 4096; p = strtok_r(NULL, "|", &save))
         if (*p) names[total++] = p;
-    FILE *f = fopen(pdf_path, "wb");
-    if (!f || total == 0) { if (f) fclose(f); free(files); return 0; }
-    long *offsets = calloc((size_t)(3 + total * 3), sizeof(long));
-    int pages = 0;
-    fprintf(f, "%%PDF-1.4\n");
+    FILE *f = NULL;
+    long *offsets = NULL;
+    PAGE_IMAGE img;
     /* Objects: 1 catalog, 2 page tree, then for page i: 3+3i page, 4+3i image, 5+3i content. */
-    for (int i = 0; i < total; i++) {
-        PAGE_IMAGE img;
-        if (!load_page(&img, names[i])) continue;
+    for (int i = 0; i < total; i++) for (int k = 0; load_page(&img, names[i], k); k++) {
+        if (!f && !(f = fopen(out, "wb"))) { free(img.data); i = total; break; }
+        if (!pages) fprintf(f, "%%PDF-1.4\n");
+        if (3 + pages * 3 + 3 > room) offsets = realloc(offsets, (size_t)(room = 2 * room + 32) * sizeof(long));
         int dpi = img.dpi > 0 ? img.dpi : 200, obj = 3 + pages * 3;
         double pw = img.width * 72.0 / dpi, ph = img.height * 72.0 / dpi;
         char content[128];
@@ -186,6 +218,7 @@ int write_pdf(const char *list, const char *pdf_path, PFCALLBACK cb)
         pages++;
         if (cb) cb(i, total);
     }
+    if (!f) { free(out); free(files); return 0; }
     offsets[1] = ftell(f);
     fprintf(f, "1 0 obj\n<< /Type /Catalog /Pages 2 0 R >>\nendobj\n");
     offsets[2] = ftell(f);
@@ -199,6 +232,7 @@ int write_pdf(const char *list, const char *pdf_path, PFCALLBACK cb)
     fprintf(f, "trailer\n<< /Size %d /Root 1 0 R >>\nstartxref\n%ld\n%%%%EOF\n", count, xref);
     fclose(f);
     free(offsets);
+    free(out);
     free(files);
     return pages > 0;
 }

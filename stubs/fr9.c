@@ -1,6 +1,7 @@
 /* Plain stand-in for the fr9 OCR engine: no text is recognised. ProcOCR writes the output file
  * the caller names, by its extension: a PDF of the page images (.pdf), or an RTF or text
- * document (.rtf, .txt) with one paragraph per page naming the page and the language. */
+ * document (.rtf, .txt) with one paragraph per page naming the page and the language. A Windows
+ * output path is taken with '\' as '/'. */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -8,6 +9,7 @@
 #include <strings.h>
 
 int write_pdf(const char *list, const char *pdf_path, void *cb);
+char *unix_path(const char *path);
 
 static const char *LANGUAGES = "English|German|French|Spanish|Italian|Chinese Simplified|Chinese Traditional|Japanese|Korean|";
 
@@ -26,7 +28,9 @@ int ProcOCR(const char *szLang, const char *szFileList, const char *szOCRFile)
     const char *ext = strrchr(szOCRFile, '.');
     if (ext && strcasecmp(ext, ".pdf") == 0) return write_pdf(szFileList, szOCRFile, NULL);
     int rtf = ext && strcasecmp(ext, ".rtf") == 0, page = 0;
-    FILE *f = fopen(szOCRFile, "w");
+    char *out = unix_path(szOCRFile);
+    FILE *f = fopen(out, "w");
+    free(out);
     if (!f) return 0;
     if (rtf) fprintf(f, "{\\rtf1\\ansi\\deff0{\\fonttbl{\\f0 Arial;}}\n");
     char *files = strdup(szFileList), *save = NULL;
