@@ -18,7 +18,6 @@ namespace PanelScanApp
     public class ImageProcess
     {
         private int m_nResolution = 200;
-        private int m_nScanMode = 0;
         // Set by GetSkewAngle7 and applied by DoSkew, in degrees.
         private double m_dSkewAngle = 0;
         // The open multi-page TIFF between MakeFirstTiffPage and EndTiffImage.
@@ -31,7 +30,6 @@ namespace PanelScanApp
         public ImageProcess(int nResolution, int nScanMode)
         {
             m_nResolution = nResolution;
-            m_nScanMode = nScanMode;
         }
 
         #region Binary Convert
@@ -499,8 +497,9 @@ namespace PanelScanApp
 
         /// <summary>
         /// On an edge image, the bounds (bottom and right exclusive) of the pixels whose edge
-        /// strength passes nMargin; with none, the whole image, which the callers take as nothing
-        /// to crop.
+        /// strength passes nMargin, brought in by the two pixels the callers' 3x3 blur and 3x3
+        /// Sobel spread an edge outwards (a side at the image border stays); with none, the whole
+        /// image, which the callers take as nothing to crop.
         /// </summary>
         public Bitmap CaculateCropPosColorWithFilter(Bitmap image, int nMargin, ref int nTop, ref int nBottom, ref int nLeft, ref int nRight)
         {
@@ -516,7 +515,12 @@ namespace PanelScanApp
                         nLeft = Math.Min(nLeft, x);
                         nRight = Math.Max(nRight, x + 1);
                     }
-            if (nBottom == 0)
+            const int nSpread = 2;
+            if (nTop > 0) nTop += nSpread;
+            if (nLeft > 0) nLeft += nSpread;
+            if (nBottom < h) nBottom -= nSpread;
+            if (nRight < w) nRight -= nSpread;
+            if (nBottom <= nTop || nRight <= nLeft)
             {
                 nTop = 0; nBottom = h; nLeft = 0; nRight = w;
             }
@@ -554,19 +558,20 @@ namespace PanelScanApp
 
         /// <summary>
         /// Processes one scanned page from strSrcFileName into strDstFileName, in the source's
-        /// format. Returns 0 when written, 1 for a blank page left out, -1 on failure.
+        /// format; with neither crop nor deskew the page is only tested for blank and nothing is
+        /// written. Returns 0 for a page kept, 1 for a blank page left out, -1 on failure.
         /// </summary>
         public int vImageProcessForOneImage(string strSrcFileName, string strDstFileName, bool bCrop, bool bDeskew, bool bBlankPageRemoval)
         {
             try
             {
                 using (Bitmap image = new Bitmap(new MemoryStream(File.ReadAllBytes(strSrcFileName))))
-                using (Bitmap page = Straighten(image, bCrop, bDeskew))
+                using (Bitmap page = bCrop || bDeskew ? Straighten(image, bCrop, bDeskew) : null)
                 {
                     if (bBlankPageRemoval)
-                        using (Bitmap small = CreateSmallImage(page))
+                        using (Bitmap small = CreateSmallImage(page ?? image))
                             if (IsBlankPage(small)) return 1;
-                    page.Save(strDstFileName, image.RawFormat);
+                    if (page != null) page.Save(strDstFileName, image.RawFormat);
                 }
                 return 0;
             }
@@ -599,15 +604,18 @@ namespace PanelScanApp
             WriteTiffPage(m_MultiTiff, image);
         }
 
+        /// <summary>
+        /// Closes the file MakeFirstTiffPage opened; with no page written there is none to close.
+        /// </summary>
         public void EndTiffImage()
         {
+            if (m_MultiTiff == null) return;
             m_MultiTiff.Close();
             m_MultiTiff = null;
         }
 
         private Bitmap Straighten(Bitmap image, bool bCrop, bool bDeskew)
         {
-            if (!bCrop && !bDeskew) return new Bitmap(image);
             Bitmap small = ConvolutionFilter(ConvolutionFilterForMean3x3Blur(CreateSmallImageForDeskew6(image), 1.0 / 9, 0), false);
             Bitmap page = image;
             if (bDeskew)

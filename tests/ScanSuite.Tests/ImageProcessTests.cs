@@ -49,7 +49,9 @@ namespace ScanSuite.Tests
 
             Assert.InRange(page.Width, 490, 520);
             Assert.InRange(page.Height, 690, 720);
-            Assert.True(page.GetPixel(page.Width / 2, 12).GetBrightness() > 0.9f);
+            // No strip of the background is left along any side.
+            foreach (Point p in new[] { new Point(page.Width / 2, 0), new Point(page.Width / 2, page.Height - 1), new Point(0, page.Height / 2), new Point(page.Width - 1, page.Height / 2) })
+                Assert.True(page.GetPixel(p.X, p.Y).GetBrightness() > 0.9f, p.ToString());
         }
 
         [Fact]
@@ -66,6 +68,10 @@ namespace ScanSuite.Tests
                 Assert.Equal(1, process.vImageProcessForOneImage(blank, blank + ".out.jpg", true, false, true));
 
                 Assert.False(File.Exists(blank + ".out.jpg"));
+                // With neither crop nor deskew only the blank test runs and the page is not rewritten.
+                Assert.Equal(0, process.vImageProcessForOneImage(written, written + ".kept.jpg", false, false, true));
+                Assert.Equal(1, process.vImageProcessForOneImage(blank, blank + ".kept.jpg", false, false, true));
+                Assert.False(File.Exists(written + ".kept.jpg"));
                 using (Bitmap page = new Bitmap(written + ".out.jpg"))
                 {
                     Assert.Equal(ImageFormat.Jpeg, page.RawFormat);
@@ -93,6 +99,8 @@ namespace ScanSuite.Tests
 
             process.MakeFirstTiffPage(colour, path);
             process.AddTiffPage(ImageProcess.ColorConvertTo1Bit(colour, 128), path);
+            process.EndTiffImage();
+            // A Multi-TIFF scan whose pages were all blank ends with no file open.
             process.EndTiffImage();
 
             using (Tiff tiff = Tiff.Open(path, "r"))
