@@ -683,7 +683,7 @@ namespace PanelScanApp
             return image.HorizontalResolution > 1 ? image.HorizontalResolution : m_nResolution;
         }
 
-        private static void KeepResolution(Bitmap output, Bitmap source)
+        public static void KeepResolution(Bitmap output, Bitmap source)
         {
             if (source.HorizontalResolution > 0 && source.VerticalResolution > 0)
                 output.SetResolution(source.HorizontalResolution, source.VerticalResolution);

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Runtime.InteropServices;
 using ScanUICOM;
@@ -7,13 +9,15 @@ namespace ScanHost
 {
     /// <summary>
     /// Example host: the calls a scanner-driver host makes to ScanUICOM for a scan without UI.
+    /// A native host hands GetCallback a function pointer; a managed one comes back as its own
+    /// delegate, so this host's callback is made of ScanInterface's own callback type.
     /// </summary>
     class Program
     {
-        delegate void HostCallback(bool IsBScan, bool IsCloseSM, StringBuilder imgFilePath);
-
         static ScanInterface scanner = new ScanInterface();
-        static HostCallback callback = OnScanned;
+        static Delegate callback = Delegate.CreateDelegate(
+            typeof(ScanInterface).GetNestedType("CallbackFunction", BindingFlags.NonPublic),
+            typeof(Program).GetMethod("OnScanned", BindingFlags.NonPublic | BindingFlags.Static));
 
         static void OnScanned(bool IsBScan, bool IsCloseSM, StringBuilder imgFilePath)
         {
@@ -24,7 +28,11 @@ namespace ScanHost
             }
             string strBMPFileName = String.Empty;
             if (scanner.UpdateScannedFileInfo(imgFilePath.ToString(), ref strBMPFileName))
+            {
+                // A host deletes each page it has taken, so the next one is handed out.
                 Console.WriteLine("page: " + strBMPFileName);
+                File.Delete(strBMPFileName);
+            }
         }
 
         static void Main()

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using PanelScanApp;
 
 namespace ScanUICOM
 {
@@ -70,6 +71,9 @@ namespace ScanUICOM
         [DllImport("ADFSpi.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Auto)]
         public static extern int ADF_StartScan(PFSCANNINGCALLBACK pfScanningCallback);
 
+        [DllImport("ADFSpi.dll", EntryPoint = "ADF_SetGamma")]
+        public static extern int ADF_SetGamma(IntPtr nGamma);
+
         public delegate bool PFSCANNINGCALLBACK(int nStatus, string strFile);
 
         public delegate void CallbackAfterFinishDelegate(int nStatus, int nScanMode, int nThreshold);
@@ -97,9 +101,12 @@ namespace ScanUICOM
         }
 
         /// <summary>
-        /// Pixel types follow TWAIN (0 black and white, 1 gray, 2 RGB), which are also the scanner's
-        /// modes; black and white is scanned in gray and thresholded by the host side. Frames are in
-        /// inches (whole plus 1/65536 fractions), brightness and contrast in -1000 to 1000.
+        /// Scans as the scan window does for the same values. Pixel types follow TWAIN (0 black and
+        /// white, 1 gray, 2 RGB), which are also the scanner's modes; black and white is scanned in
+        /// gray and thresholded by the host side at 128 minus the brightness. Frames are whole plus
+        /// 1/65536 fractions in the TWAIN unit UnitType names (0 inches, 1 centimetres, 2 picas,
+        /// 3 points, 4 twips, 5 pixels); brightness and contrast run from -1000 to 1000, the
+        /// scanner's from -100 to 100. Old pages are cleared from the folder first.
         /// </summary>
         public void NoUIScan(bool bIsADFOnly)
         {
@@ -113,21 +120,35 @@ namespace ScanUICOM
             param.nScanArea_y1 = ToPixels(m_Parameter.TopFramesWhole, m_Parameter.ToptFramesFrac, param.nScanDPI);
             param.nScanArea_x2 = ToPixels(m_Parameter.RightFramesWhole, m_Parameter.RightFramesFrac, param.nScanDPI);
             param.nScanArea_y2 = ToPixels(m_Parameter.BottomFramesWhole, m_Parameter.BottomFramesFrac, param.nScanDPI);
-            param.nBrightness = m_Parameter.Brightness * 127 / 1000;
-            param.nContrast = m_Parameter.Contrast * 127 / 1000;
+            param.nBrightness = m_Parameter.Brightness * 100 / 1000;
+            param.nContrast = m_Parameter.Contrast * 100 / 1000;
+            m_nThreshold = Math.Max(0, Math.Min(255, 128 - param.nBrightness));
+            if (m_nScanMode == 0) param.nBrightness = 0;
             param.bAutoBrightnessContrast = m_Parameter.IsAutoBright != 0;
             param.nFileFormat = 0;
 
             string strScanDir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\ADFScanner\\";
             Directory.CreateDirectory(strScanDir);
+            foreach (FileInfo file in new DirectoryInfo(strScanDir).GetFiles())
+                if (file.Extension.ToLower() == ".jpg" || file.Extension.ToLower() == ".bmp") file.Delete();
             ADF_Open();
+            uint[] gammaBuffer = new uint[256 * 3];
+            new ImageProcess().GetGammaTable(ref gammaBuffer, param.nContrast, param.nBrightness, 1.8);
+            GCHandle hGamma = GCHandle.Alloc(gammaBuffer, GCHandleType.Pinned);
+            ADF_SetGamma(hGamma.AddrOfPinnedObject());
+            hGamma.Free();
             ADF_SetParameters(strScanDir, DateTime.Now.ToString("yyyyMMdd-HHmmss"), param);
             ADF_StartScan(m_fScanningCallback);
         }
 
-        private static int ToPixels(Int16 whole, UInt16 frac, int dpi)
+        // TWAIN units 0 to 4 per inch; unit 5 is pixels.
+        private static readonly double[] UnitsPerInch = { 1, 2.54, 6, 72, 1440 };
+
+        private int ToPixels(Int16 whole, UInt16 frac, int dpi)
         {
-            return (int)((whole + frac / 65536.0) * dpi) / 8 * 8;
+            double dValue = whole + frac / 65536.0;
+            int nUnit = m_Parameter.UnitType;
+            return (int)(nUnit < UnitsPerInch.Length ? dValue / UnitsPerInch[nUnit] * dpi : dValue) / 8 * 8;
         }
 
         private bool ScanImgCallback(int nStatus, string strFile)

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Runtime.InteropServices;
+using PanelScanApp;
 
 namespace ScanUICOM
 {
@@ -21,7 +22,8 @@ namespace ScanUICOM
         }
 
         /// <summary>
-        /// A pixel whose gray level is at least nThreshold becomes white, any other black.
+        /// A pixel whose gray level is at least nThreshold becomes white, any other black; the page
+        /// keeps its resolution.
         /// </summary>
         public void JPGGrayConvertToBnWBMP(string strJPGFileName, ref string strBMPFileName, int nThreshold)
         {
@@ -49,6 +51,7 @@ namespace ScanUICOM
                 Marshal.Copy(bits, 0, dst.Scan0, bits.Length);
                 gray.UnlockBits(src);
                 bnw.UnlockBits(dst);
+                ImageProcess.KeepResolution(bnw, source);
                 bnw.Save(strBMPFileName, ImageFormat.Bmp);
             }
         }

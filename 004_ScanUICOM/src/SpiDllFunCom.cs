@@ -386,8 +386,9 @@ namespace ScanUICOM
                 g_uiHandle = IntPtr.Zero;
             }
                         
-            // m is the handle kept by IsScanUIOpened when it found the ScanUI mutex.
-            m.ReleaseMutex();
+            // m is the handle kept by IsScanUIOpened when it found the ScanUI mutex (null when it
+            // did not). ScanUI owns that mutex, so this side only closes its handle.
+            if (m != null) m.Close();
             Debug.WriteLine("Mutex is released");
         }
 

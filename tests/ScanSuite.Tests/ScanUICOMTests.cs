@@ -22,6 +22,7 @@ namespace ScanSuite.Tests
                 Assert.False(adfOnly);      // ADFOnly=FALSE
                 Assert.False(simplexOnly);  // ADFDuplex=TRUE
                 Assert.True(File.Exists(Path.Combine(scratch.LocalData("Document Scanner"), "MSTC0000.jpg")));
+                scanner.CloseUI();  // no ScanUI was found: nothing to close, and no exception
             }
         }
 
@@ -34,6 +35,10 @@ namespace ScanSuite.Tests
             parameter.IsFeeder = 1;
             parameter.PixelType = pixelType;
             parameter.Resolution = 100;
+            parameter.Brightness = 200;     // the scanner's 20: black and white cuts at 108
+            parameter.UnitType = 1;         // a 10 x 15 cm frame
+            parameter.RightFramesWhole = 10;
+            parameter.BottomFramesWhole = 15;
             scan.SetParameter(parameter);
             scan.CallbackAfterScan((status, mode, threshold) => calls.Add(new[] { status, mode, threshold }));
             scan.NoUIScan(true);
@@ -45,12 +50,14 @@ namespace ScanSuite.Tests
         {
             using (Scratch scratch = new Scratch())
             {
+                scratch.TwoTone(Path.Combine(scratch.LocalData("ADFScanner"), "old_0001.bmp"), 0, 255, ImageFormat.Bmp);
                 List<int[]> calls = Scan(2, 0);
 
-                Assert.Equal(new[] { new[] { 1, 0, 128 }, new[] { 0, 0, 128 } }, calls);
+                Assert.Equal(new[] { new[] { 1, 0, 108 }, new[] { 0, 0, 108 } }, calls);
+                Assert.Empty(Directory.GetFiles(scratch.LocalData("ADFScanner"), "*.bmp"));
                 string[] pages = Directory.GetFiles(scratch.LocalData("ADFScanner"), "*.jpg");
                 Assert.Equal(2, pages.Length);
-                using (Bitmap page = new Bitmap(pages[0])) Assert.Equal(824, page.Width); // A4 at 100 dpi
+                using (Bitmap page = new Bitmap(pages[0])) Assert.Equal(392, page.Width); // 10 cm at 100 dpi, down to a multiple of 8
             }
         }
 
@@ -59,7 +66,7 @@ namespace ScanSuite.Tests
         {
             using (new Scratch())
             {
-                Assert.Equal(new[] { new[] { 3, 2, 128 } }, Scan(0, 2));
+                Assert.Equal(new[] { new[] { 3, 2, 108 } }, Scan(0, 2));
             }
         }
 
