@@ -38,11 +38,12 @@ namespace ScanSuite.Tests
             return (T)form.Controls.Find(name, true)[0];
         }
 
-        private static IniFile EditAndConfirm(Form form, string okButton)
+        private static IniFile EditAndConfirm(Form form, string okButton, Action<Form> check = null)
         {
             using (form)
             {
                 form.Show();
+                if (check != null) check(form);
                 Find<ComboBox>(form, "comboBox_scanMode").SelectedIndex = 2;
                 Find<ComboBox>(form, "comboBox_scanResolution").SelectedIndex = 3;
                 Find<CheckBox>(form, "checkBox_Deskew").Checked = true;
@@ -85,7 +86,13 @@ namespace ScanSuite.Tests
                 Assert.Equal("German", ini.IniReadValue("PDFSettings", "OCR_Lang"));
                 Assert.Equal(0, ini.IniReadValueNum("WordSettings", "ScanMode"));
 
-                EditAndConfirm(new WordSetting(), "Btn_PDFSettingOK");
+                // Word scans always run OCR: the language list stays enabled, also after Default.
+                EditAndConfirm(new WordSetting(), "Btn_PDFSettingOK", form =>
+                {
+                    Assert.True(Find<ComboBox>(form, "comboBox_Lang").Enabled);
+                    Find<Button>(form, "Btn_PDFSettingDefault").PerformClick();
+                    Assert.True(Find<ComboBox>(form, "comboBox_Lang").Enabled);
+                });
                 Assert.Equal(2, ini.IniReadValueNum("WordSettings", "ScanMode"));
                 Assert.Equal("600 dpi", ini.IniReadValue("WordSettings", "ScanResolutionString"));
                 Assert.Equal(1, ini.IniReadValueNum("WordSettings", "Deskew"));

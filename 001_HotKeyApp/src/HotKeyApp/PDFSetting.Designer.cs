@@ -378,7 +378,7 @@ namespace HotKeyApp
         private System.Windows.Forms.Label label_ScanSource;
         private System.Windows.Forms.Button Btn_PDFSettingCancel;
         private System.Windows.Forms.Button Btn_PDFSettingOK;
-        private System.Windows.Forms.Button Btn_PDFSettingDefault;
+        protected System.Windows.Forms.Button Btn_PDFSettingDefault;
         private System.Windows.Forms.GroupBox groupBox_SaveAs;
         private System.Windows.Forms.Button Btn_PDFSettingBrowser;
         private System.Windows.Forms.TextBox textFilePath;
@@ -387,7 +387,7 @@ namespace HotKeyApp
         private System.Windows.Forms.FolderBrowserDialog folderBrowserDialog;
         private System.Windows.Forms.ComboBox comboBox_Lang;
         private System.Windows.Forms.Label label_OCRLang;
-        private System.Windows.Forms.CheckBox checkBox_ocrPDF;
+        protected System.Windows.Forms.CheckBox checkBox_ocrPDF;
         private System.Windows.Forms.GroupBox groupBox_Detection;
         private System.Windows.Forms.CheckBox checkBox_Deskew;
         private System.Windows.Forms.CheckBox checkBox_BlankRemoval;

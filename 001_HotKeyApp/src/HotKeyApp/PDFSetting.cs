@@ -14,7 +14,7 @@ namespace HotKeyApp
     public partial class PDFSetting : Form
     {
         private IniFile ini;
-        private ResourceManager rm;
+        protected ResourceManager rm;
         private System.Drawing.Font g_myFont;
 
         private bool m_IsUltrasonicEnable = false;
