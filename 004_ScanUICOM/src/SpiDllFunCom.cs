@@ -372,13 +372,16 @@ namespace ScanUICOM
         {
             if (g_uiHandle != IntPtr.Zero)
             {
-                // The finish marker goes out before the window is asked to close; the 1 s pause
-                // gives the other side time to read it.
-                g_sw.WriteLine("ImageTransferFinished");
-                g_sw.Dispose();
-                g_pipeStream.Dispose();
-                g_pipeStream = null;
-                g_sw = null;
+                // The finish marker goes out, while a transfer is open, before the window is asked
+                // to close; the 1 s pause gives the other side time to read it.
+                if (g_sw != null)
+                {
+                    g_sw.WriteLine("ImageTransferFinished");
+                    g_sw.Dispose();
+                    g_pipeStream.Dispose();
+                    g_pipeStream = null;
+                    g_sw = null;
+                }
                 Thread.Sleep(1000);
 
                 g_uiProcess.CloseMainWindow();
