@@ -99,5 +99,19 @@ namespace ScanSuite.Tests
                 Assert.Equal("German", ini.IniReadValue("WordSettings", "OCR_Lang"));
             });
         }
+
+        [Fact]
+        public void A_stored_duplex_source_on_a_simplex_scanner_is_kept_as_the_ADF_simplex_shown()
+        {
+            KeepingTheIni(() =>
+            {
+                IniFile ini = new IniFile(IniPath);
+                ini.IniWriteValue("ScannerSettings", "ADFDuplex", "0");
+                ini.IniWriteValue("PDFSettings", "ScanSource", "2");
+                using (PDFSetting form = new PDFSetting())
+                    Assert.Equal(1, Find<ComboBox>(form, "comboBox_scanSource").SelectedIndex);
+                Assert.Equal(1, ini.IniReadValueNum("PDFSettings", "ScanSource"));
+            });
+        }
     }
 }

@@ -894,7 +894,8 @@ namespace HotKeyApp
         {
             // Turns the pages in the temp folder into the final output for the current scan type.
             // m_bImgProcess stays true for the whole run, which blocks button dispatch and new
-            // scans. It is cleared, and the temp folders emptied, on success and on failure alike.
+            // scans. It is cleared, the temp folders emptied and the progress dialog closed, on
+            // success and on failure alike; a failure is shown.
             m_bImgProcess = true;
             try
             {
@@ -983,10 +984,13 @@ namespace HotKeyApp
                 if (Prescan.scanningDlg != null)
                     Prescan.scanningDlg.ScanningDlgClose();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 m_bImgProcess = false;
                 CleanTempFolder();
+                if (Prescan.scanningDlg != null)
+                    Prescan.scanningDlg.ScanningDlgClose();
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -1055,13 +1059,13 @@ namespace HotKeyApp
                     foreach (FileInfo fi in files)
                     {
                         // A file of 64 bytes or less is treated as not yet written. It is deleted
-                        // and counted only on the tenth consecutive sighting, and only once the
-                        // scan has finished. Until then the pass waits 500 ms and starts over.
+                        // and counted from the tenth consecutive sighting on, once the scan has
+                        // finished. Until then the pass waits 500 ms and starts over.
                         if (fi.Length <= 64)
                         {
                             Console.WriteLine(fi.Name + " image size <= 0");
                             nLastImageSizeCount++;
-                            if (m_bIsFinishScan && nLastImageSizeCount == 10)
+                            if (m_bIsFinishScan && nLastImageSizeCount >= 10)
                             {
                                 File.Delete(fi.FullName);
                                 Debug.WriteLine(fi.FullName + " deleted...");
@@ -1100,8 +1104,8 @@ namespace HotKeyApp
                             bIsColorImage = false;
 
                         // Flatbed auto-size path: the image is deskewed and cropped in one call.
-                        // The method then returns after this first file, without updating
-                        // nCountFile or reaching the code after the loop.
+                        // The method then returns after this first file, finishing a multi-page
+                        // TIFF itself, without updating nCountFile or reaching the loop's end.
                         if (m_bIsAutoCropOnFlatbed)
                         {
                             outputData = imgProc.AutoDeskewCropOnFlatbedScan(bmp);
@@ -1143,7 +1147,7 @@ namespace HotKeyApp
 								// Multi-page TIFF: the first saved page creates the file, named
 								// after that page's source with a .tif extension. Every later page
 								// in this call is appended to the same path, and EndTiffImage
-								// after the loop finishes it.
+								// finishes it.
 								if (nFirstTiffPage)
 								{
 									strMultiTiffFilePath = Path.ChangeExtension(strDesFilePath + fi.Name, ".tif");
@@ -1170,6 +1174,8 @@ namespace HotKeyApp
                             ms.Close();
                             ms.Dispose();
                             File.Delete(fi.FullName);
+                            if (m_bIsMultiTiff)
+                                imgProc.EndTiffImage();
                             return;
                         }
 
@@ -1481,7 +1487,8 @@ namespace HotKeyApp
                         else
                         {
                             // With no crop or blank check, only line-art conversion and the
-                            // requested format are applied.
+                            // requested format are applied; with no format the page keeps its
+                            // source type, as above.
                             if (m_bIsLineart)
                             {
                                 bmp = ImageProcess.CopyToBpp(bmp, 1);
@@ -1515,6 +1522,13 @@ namespace HotKeyApp
                                 {
                                     imgProc.AddTiffPage(bmp, strMultiTiffFilePath);
                                 }
+                            }
+                            else
+                            {
+                                if (Path.GetExtension(fi.FullName) == ".BMP" || Path.GetExtension(fi.FullName) == ".bmp")
+                                    bmp.Save(strDesFilePath + fi.Name, System.Drawing.Imaging.ImageFormat.Bmp);
+                                else
+                                    bmp.Save(strDesFilePath + fi.Name, System.Drawing.Imaging.ImageFormat.Jpeg);
                             }
                         }
 
@@ -1750,7 +1764,7 @@ namespace HotKeyApp
 
             // Pages go to the temp folder when a later step must rewrite them, and otherwise
             // straight to the save folder.
-            if (m_bAutoCrop || m_bBlankPageRemoval || m_bDeskew || m_bIsTiff || m_bIsMultiTiff || m_bIsBMP || m_bIsPNG)
+            if (m_bAutoCrop || m_bBlankPageRemoval || m_bDeskew || m_bIsTiff || m_bIsMultiTiff || m_bIsBMP || m_bIsLineart || m_bIsPNG)
                 m_ScanUI = new ScanUI(null, m_strTempPath);
             else
                 m_ScanUI = new ScanUI(null, strDesPath);

@@ -95,7 +95,7 @@ namespace HotKeyApp
             if (iStateIndex == 2 && m_IsDuplex == false)
             {
                 comboBox_scanSource.SelectedIndex = 1;
-                ini.IniWriteValue(m_strSection, "ScanSource", "0");
+                ini.IniWriteValue(m_strSection, "ScanSource", "1");
             }
             else
                 comboBox_scanSource.SelectedIndex =  iStateIndex;

@@ -129,7 +129,7 @@ namespace HotKeyApp
             if (intTemp == 2 && m_IsDuplex == false)
             {
                 comboBox_scanSource.SelectedIndex = 1;
-                ini.IniWriteValue("ScanSettings", "ScanSource", "0");
+                ini.IniWriteValue("ScanSettings", "ScanSource", "1");
             }
             else
                 comboBox_scanSource.SelectedIndex = intTemp;

@@ -317,8 +317,8 @@ namespace WpfPanel3
 
 
             int OpenCount = 0;
-            // Unlike NoUIStartScan, this loop does not return after the fifth failure. It shows
-            // the message and then goes on to set the parameters and start the scan.
+            // As in NoUIStartScan, the fifth failure shows the message, closes the scanning dialog
+            // and returns before any parameters are set.
             for (int i = 0; i < 5; i++)
             {
                 if (0 == ADF_Open())
@@ -329,6 +329,9 @@ namespace WpfPanel3
                     {
                     
                         MessageBox.Show("Scanner busy.");
+                        if (Prescan.scanningDlg != null)
+                            Prescan.scanningDlg.ScanningDlgClose();
+                        return;
                     }
                 }
                 else
@@ -522,7 +525,8 @@ namespace WpfPanel3
                         {
                            
                             MessageBox.Show("Scanner not found.");
-                            Prescan.scanningDlg.ScanningDlgClose();
+                            if (Prescan.scanningDlg != null)
+                                Prescan.scanningDlg.ScanningDlgClose();
                             return;
                         }
                     }

@@ -210,6 +210,10 @@ namespace WpfPanel3
 
             BitmapImage src = new BitmapImage();
             src.BeginInit();
+            // Each prescan rewrites the same file, so the cache is bypassed and the file is read
+            // at once and closed.
+            src.CacheOption = BitmapCacheOption.OnLoad;
+            src.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
             src.UriSource = new Uri(filename);
             src.EndInit();
 

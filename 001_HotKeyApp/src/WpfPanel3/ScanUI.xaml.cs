@@ -862,7 +862,7 @@ namespace WpfPanel3
             if (m_nMtwmIni_SettingSection_BlankPageRemoval == 0)
                 CheckBox_BlankPageRemoval.IsChecked = false;
             else
-                CheckBox_BlankPageRemoval.IsChecked = false;
+                CheckBox_BlankPageRemoval.IsChecked = true;
 
             if (CheckBox_UltrasonicMultiFeedDetection.IsChecked == true)
             {
@@ -1219,6 +1219,8 @@ namespace WpfPanel3
             rval = WritePrivateProfileString(m_strMtwmIni_SettingSectionName, "ScanSource", m_nMtwmIni_SettingSection_ScanSource.ToString(), m_strMtwmIni);
             rval = WritePrivateProfileString(m_strMtwmIni_SettingSectionName, "ScanSize", m_nMtwmIni_SettingSection_ScanSize.ToString(), m_strMtwmIni);
             rval = WritePrivateProfileString(m_strMtwmIni_SettingSectionName, "ScanRes", m_nMtwmIni_SettingSection_ScanResolution.ToString(), m_strMtwmIni);
+            rval = WritePrivateProfileString(m_strMtwmIni_SettingSectionName, "Brightness", m_nMtwmIni_SettingSection_Brightness.ToString(), m_strMtwmIni);
+            rval = WritePrivateProfileString(m_strMtwmIni_SettingSectionName, "Contrast", m_nMtwmIni_SettingSection_Contrast.ToString(), m_strMtwmIni);
             rval = WritePrivateProfileString(m_strMtwmIni_SettingSectionName, "AutoBrightnessContrast", m_nMtwmIni_SettingSection_AutoBrightnessContrast.ToString(), m_strMtwmIni);
             rval = WritePrivateProfileString(m_strMtwmIni_SettingSectionName, "UltrasonicMultiFeedDetection", m_nMtwmIni_SettingSection_UltrasonicMultiFeedDetection.ToString(), m_strMtwmIni);
             rval = WritePrivateProfileString(m_strMtwmIni_SettingSectionName, "StopScanWhenOverlap", m_nMtwmIni_SettingSection_StopScanWhenOverlap.ToString(), m_strMtwmIni);
@@ -1269,12 +1271,13 @@ namespace WpfPanel3
             mSpiScanThread = new Thread(mSpiScanObj.StartScan);
             mSpiScanThread.Start();
 
-            // Waits on the UI thread until the new scan thread reports IsAlive.
+            // Waits on the UI thread until the new scan thread has started (it may already have
+            // ended).
             do
             {
-                //check if scanning thread is alive
+                //check if scanning thread has started
             }
-            while (!mSpiScanThread.IsAlive);
+            while (mSpiScanThread.ThreadState == ThreadState.Unstarted);
         }
         #endregion
 
