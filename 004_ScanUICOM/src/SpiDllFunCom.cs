@@ -188,8 +188,9 @@ namespace ScanUICOM
                             if (temp != null)
                             {
                                 Debug.WriteLine("IF Server {0}: {1}", DateTime.Now, temp);
-                                // "Exit" ends the loop and disposes the server pipe; the host gets
-                                // a close notice only while a window handle is still held.
+                                // "Exit", like a disconnect, ends the loop and disposes the server
+                                // pipe; the host gets a close notice only while a window handle is
+                                // still held.
                                 if (temp == "Exit")
                                 {
                                     if(g_uiHandle != IntPtr.Zero) FunctionToCall(false, true, 2, 128, 300);
@@ -215,10 +216,10 @@ namespace ScanUICOM
                                     m_bIsFinishScan = true;
                                     if (nADFCount == 0 || nADFCount == 1)
                                     {
+                                        // Returns once the image pipe has connected (g_sw set)
+                                        // or given up, before the callback path can reach code
+                                        // that writes to g_sw.
                                         StartImageTransfer();
-                                        // The client thread assigns g_sw only after its pipe
-                                        // connects; this pause gives it a head start before the
-                                        // callback path can reach code that writes to g_sw.
                                         Thread.Sleep(100);
                                         FunctionToCall(true, false, nScanMode, nThreshold, nResolution);
                                     }
@@ -235,6 +236,8 @@ namespace ScanUICOM
                                 }
                                 temp = null;
                             }
+                            else
+                                break;   // the scanning window has disconnected
                             Thread.Sleep(200);
                             Debug.WriteLine("[IF Server] Pipe {0}: {1}", DateTime.Now, temp);
                         }
@@ -252,9 +255,12 @@ namespace ScanUICOM
 
         private void StartImageTransfer()
         {
-            // Each call starts a new thread and connection, which replaces g_pipeStream and g_sw.
+            // A transfer already open is kept. Otherwise a new thread connects, and this waits for
+            // it, so g_pipeStream and g_sw are set (or the connection has failed) on return.
+            if (g_sw != null) return;
             Thread ReadyImagePipe = new Thread(PipeClientStart);
             ReadyImagePipe.Start();
+            ReadyImagePipe.Join();
         }
 
         private void PipeClientStart()
@@ -264,8 +270,8 @@ namespace ScanUICOM
                 Debug.WriteLine("");
                 Debug.WriteLine("StartImageTransfer.....");
                 Debug.WriteLine("[IF ImageTransfer Client] Pipe Client Start");
-                // Connect waits up to 20000 ms (20 s), which is why this runs on its own thread
-                // instead of blocking the status-line loop.
+                // Connect waits up to 20000 ms (20 s); the status-line loop waits for it in
+                // StartImageTransfer.
                 g_pipeStream = new NamedPipeClientStream("ImageProPipeTo");
                 g_pipeStream.Connect(20000);
 
@@ -339,7 +345,9 @@ namespace ScanUICOM
                 if (g_uiHandle == IntPtr.Zero)
                 {
                     Thread.Sleep(1000);
-                    g_uiProcess.CloseMainWindow();
+                    // With no window to close, the process is ended.
+                    if (!g_uiProcess.CloseMainWindow() && !g_uiProcess.HasExited)
+                        g_uiProcess.Kill();
                     g_uiProcess.Close();
                     g_uiHandle = IntPtr.Zero;
                     return IntPtr.Zero;
@@ -521,14 +529,17 @@ namespace ScanUICOM
                     }
                 } while (g_nCountFile < g_ADFImageCount || (!m_bIsFinishScan));
                 // Reached only when the scan is finished and at least g_ADFImageCount files were
-                // handled in this call, e.g. a count of 0 and an empty first pass. The image side
-                // is then told the transfer is over and the pipe is closed.
+                // handled in this call, e.g. a count of 0 and an empty first pass. The image side,
+                // while a transfer is open, is then told it is over and the pipe is closed.
                 Debug.WriteLine("CheckScannedFile : Out of While return false");
-                g_sw.WriteLine("ImageTransferFinished");
-                g_sw.Dispose();
-                g_pipeStream.Dispose();
-                g_pipeStream = null;
-                g_sw = null;
+                if (g_sw != null)
+                {
+                    g_sw.WriteLine("ImageTransferFinished");
+                    g_sw.Dispose();
+                    g_pipeStream.Dispose();
+                    g_pipeStream = null;
+                    g_sw = null;
+                }
                 return false;
             }
             catch(Exception)
@@ -633,15 +644,18 @@ namespace ScanUICOM
             try
             {
                 // An empty name means the host has no further file: the image side gets the finish
-                // marker, the pipe is closed and the window shut. The 500 ms pause lets the marker
+                // marker while a transfer is open, the pipe is closed and the window shut. The 500 ms pause lets the marker
                 // be read before the window closes.
                 if (strJPGFileName == String.Empty)
                 {
-                    g_sw.WriteLine("ImageTransferFinished");
-                    g_sw.Dispose();
-                    g_pipeStream.Dispose();
-                    g_pipeStream = null;
-                    g_sw = null;
+                    if (g_sw != null)
+                    {
+                        g_sw.WriteLine("ImageTransferFinished");
+                        g_sw.Dispose();
+                        g_pipeStream.Dispose();
+                        g_pipeStream = null;
+                        g_sw = null;
+                    }
                     Thread.Sleep(500);
                     
                     if (g_uiHandle != IntPtr.Zero)
@@ -655,11 +669,14 @@ namespace ScanUICOM
 
                 if (!File.Exists(strJPGFileName))
                 {
-                    g_sw.WriteLine("ImageTransferFinished");
-                    g_sw.Dispose();
-                    g_pipeStream.Dispose();
-                    g_pipeStream = null;
-                    g_sw = null;
+                    if (g_sw != null)
+                    {
+                        g_sw.WriteLine("ImageTransferFinished");
+                        g_sw.Dispose();
+                        g_pipeStream.Dispose();
+                        g_pipeStream = null;
+                        g_sw = null;
+                    }
                     Thread.Sleep(500);
 
                     if (g_uiHandle != IntPtr.Zero)
@@ -702,11 +719,14 @@ namespace ScanUICOM
                 // source.
                 if (!File.Exists(strBMPFileName))
                 {
-                    g_sw.WriteLine("ImageTransferFinished");
-                    g_sw.Dispose();
-                    g_pipeStream.Dispose();
-                    g_pipeStream = null;
-                    g_sw = null;
+                    if (g_sw != null)
+                    {
+                        g_sw.WriteLine("ImageTransferFinished");
+                        g_sw.Dispose();
+                        g_pipeStream.Dispose();
+                        g_pipeStream = null;
+                        g_sw = null;
+                    }
                     Thread.Sleep(500);
 
                     if (g_uiHandle != IntPtr.Zero)
@@ -723,11 +743,14 @@ namespace ScanUICOM
             {
                 // Both catch blocks end the session the same way and show the same localized
                 // out-of-memory message.
-                g_sw.WriteLine("ImageTransferFinished");
-                g_sw.Dispose();
-                g_pipeStream.Dispose();
-                g_pipeStream = null;
-                g_sw = null;
+                if (g_sw != null)
+                {
+                    g_sw.WriteLine("ImageTransferFinished");
+                    g_sw.Dispose();
+                    g_pipeStream.Dispose();
+                    g_pipeStream = null;
+                    g_sw = null;
+                }
                 Debug.WriteLine(ex.ToString());
                 Thread.Sleep(500);
 
@@ -742,11 +765,14 @@ namespace ScanUICOM
             }
             catch (Exception ex)
             {
-                g_sw.WriteLine("ImageTransferFinished");
-                g_sw.Dispose();
-                g_pipeStream.Dispose();
-                g_pipeStream = null;
-                g_sw = null;
+                if (g_sw != null)
+                {
+                    g_sw.WriteLine("ImageTransferFinished");
+                    g_sw.Dispose();
+                    g_pipeStream.Dispose();
+                    g_pipeStream = null;
+                    g_sw = null;
+                }
                 Debug.WriteLine(ex.ToString());
                 Thread.Sleep(500);
 
