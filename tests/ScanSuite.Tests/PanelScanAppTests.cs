@@ -42,6 +42,13 @@ namespace ScanSuite.Tests
                     Assert.Equal(new Size(16, 32), result.Size);
                     Assert.InRange(result.GetPixel(8, 30).R, 126, 129);
                 }
+
+                // Saving over a file whose extension has no branch of its own still writes it.
+                string png = Path.Combine(scratch.Root, "edited.png");
+                File.WriteAllText(png, "older copy");
+                editor.CurrentFileHandler.Save(png);
+                using (Bitmap result = new Bitmap(png))
+                    Assert.Equal(ImageFormat.Png, result.RawFormat);
             }
         }
 

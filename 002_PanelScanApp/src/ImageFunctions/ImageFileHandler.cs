@@ -32,6 +32,10 @@ namespace ImageFunctions
         /// </summary>
         public void Load(string bitmapPath)
         {
+            // The fields drop the earlier image, which stays the handler's current one until this
+            // load succeeds, so a failed load frees only what it made.
+            ms = null;
+            currBitmap = null;
             try
             {
                 //////////////////////////////////////////////////////////////////////////////////////////
@@ -66,7 +70,8 @@ namespace ImageFunctions
                 Debug.WriteLine("Delete file in ImageFileHandler---" + filePath);
             }
 
-            // The extension is lower-cased, so ".JPG" and ".jpg" both select the JPEG encoder.
+            // The extension is lower-cased, so ".JPG" and ".jpg" both select the JPEG encoder;
+            // any extension with no encoder of its own is written as JPEG.
             string strExtention = Path.GetExtension(filePath).ToLower();
             if (strExtention == ".jpg")
                 imageHandler.CurrentBitmap.Save(filePath, ImageFormat.Jpeg);
@@ -74,6 +79,10 @@ namespace ImageFunctions
                 imageHandler.CurrentBitmap.Save(filePath, ImageFormat.Bmp);
             else if (strExtention == ".tif")
                 imageHandler.CurrentBitmap.Save(filePath, ImageFormat.Tiff);
+            else if (strExtention == ".png")
+                imageHandler.CurrentBitmap.Save(filePath, ImageFormat.Png);
+            else
+                imageHandler.CurrentBitmap.Save(filePath, ImageFormat.Jpeg);
         }
 
         /// <summary>

@@ -107,6 +107,8 @@ namespace PanelScanApp
                 ms.Position = 0;
                 Byte[] bytes = new Byte[ms.Length];
                 ms.Read(bytes, 0, Convert.ToInt32(ms.Length));
+                // Read leaves it at its end again.
+                ms.Position = 0;
 
                 BitmapImage _src = new BitmapImage();
                 _src.BeginInit();
@@ -315,7 +317,6 @@ namespace PanelScanApp
             bIsCropEnable = true;
             AddCropToElement(imgview1);
             _brOriginal = _clp.Fill;
-            IsModified = false;
 
             // Alloce the handlers to the image view. Detach the handlers when close the cropping mode
             imgview1.MouseLeftButtonDown += new MouseButtonEventHandler(Window1_MouseLeftButtonDown);
@@ -485,6 +486,8 @@ namespace PanelScanApp
             }
             catch (Exception e)
             {
+                // The image is still unsaved, so Save is offered again.
+                save.IsEnabled = true;
                 MessageBox.Show(local.GetString("strErrorOccured") + e.Message, local.GetString("strImageProcessing"), MessageBoxButton.OK);
             }
         }
@@ -492,7 +495,7 @@ namespace PanelScanApp
         private void save_Click(object sender, RoutedEventArgs e)
         {
             // Save is disabled while saving; SaveFile enables it again only if the dialog is
-            // cancelled.
+            // cancelled or the save fails.
             save.IsEnabled = false;
             SaveFile();
         }

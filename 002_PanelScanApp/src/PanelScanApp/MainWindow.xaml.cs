@@ -366,10 +366,11 @@ namespace PanelScanApp
                 BitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create((BitmapSource)bi3));
                 enc.Save(outStream);
-                System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(outStream);
-
-                // return:the new bitmap
-                return (new System.Drawing.Bitmap(bitmap));
+                using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(outStream))
+                {
+                    // return:the new bitmap
+                    return (new System.Drawing.Bitmap(bitmap));
+                }
             }
         }
 
@@ -444,11 +445,10 @@ namespace PanelScanApp
                 System.Diagnostics.Debug.WriteLine("[Main Window] CreateThumbnailImage: " + srcFiileName);
 
                 // The file is read into memory first, so no handle stays open on the source while
-                // the image is decoded.
+                // the image is decoded. The image reads from the stream until both are disposed.
                 byte[] fileContents = System.IO.File.ReadAllBytes(srcFiileName);
                 System.IO.MemoryStream byteStream = new System.IO.MemoryStream(fileContents);
                 System.Drawing.Image myImg = System.Drawing.Image.FromStream(byteStream);
-                byteStream.Dispose();
 
                 // The first pair of branches and the second pair together leave the shorter side
                 // at 120 and scale the longer side. For 1600x1200, imageHieght becomes
@@ -469,6 +469,9 @@ namespace PanelScanApp
 
                  System.Drawing.Image tmpThumbImage = myImg.GetThumbnailImage(imageHieght, imageWidth, () => false, IntPtr.Zero);
                  tmpThumbImage.Save(thumbFileName);
+                 tmpThumbImage.Dispose();
+                 myImg.Dispose();
+                 byteStream.Dispose();
             }
             catch (OutOfMemoryException)
             {
@@ -556,13 +559,14 @@ namespace PanelScanApp
             }
             catch (OutOfMemoryException)
             {
-                System.IO.File.Delete(srcFiileName);
-                System.Diagnostics.Debug.WriteLine("[Main Window] (out of memory) File Delete in CreateThumbnailImage1: " + srcFiileName);
+                // Only the unfinished thumb goes; the user's image stays.
+                System.IO.File.Delete(thumbFileName);
+                System.Diagnostics.Debug.WriteLine("[Main Window] (out of memory) File Delete in CreateThumbnailImage1: " + thumbFileName);
             }
             catch (Exception ex)
             {
-                System.IO.File.Delete(srcFiileName);
-                System.Diagnostics.Debug.WriteLine("[Main Window] File Delete in CreateThumbnailImage1: " + ex.Message + "---" + srcFiileName);
+                System.IO.File.Delete(thumbFileName);
+                System.Diagnostics.Debug.WriteLine("[Main Window] File Delete in CreateThumbnailImage1: " + ex.Message + "---" + thumbFileName);
             }
             finally
             {
@@ -705,6 +709,8 @@ namespace PanelScanApp
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show(ex.Message);
+                ImageListDefaultSelect();
+                ButtonEnable();
             }
         }
 
@@ -739,6 +745,8 @@ namespace PanelScanApp
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show(ex.Message);
+                ImageListDefaultSelect();
+                ButtonEnable();
             }
         }
 
@@ -905,8 +913,9 @@ namespace PanelScanApp
 
                      // Printing stops once every selected image has been drawn.
                      e.HasMorePages = (this.ImageList.SelectedItems.Count == currentPages) ? false : true;
-                     // The bitmap reads from ms, so ms is disposed only after DrawImage has
-                     // finished.
+                     // The bitmap reads from ms, so both are disposed only after DrawImage has
+                     // finished, the bitmap first.
+                     imageToPrint.Dispose();
                      ms.Dispose();
                 }
             }
@@ -1022,8 +1031,10 @@ namespace PanelScanApp
                     return;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(ex.Message);
+
                 ImageListDefaultSelect();
 
                 ButtonEnable();

@@ -174,6 +174,8 @@ namespace PanelScanApp
                 {
                     
                 }
+                else
+                    System.Windows.Forms.MessageBox.Show(local.GetString("strErrorOccured") + ": " + strOCRPath);
             }
             catch (System.Exception err)
             {

@@ -41,13 +41,15 @@ namespace PanelScanApp
         {
             try
             {
-                // The delegate is kept reachable only for the length of this call. The result is
-                // not used, and failures show a message instead of propagating.
+                // The delegate is kept reachable only for the length of this call. Failures show
+                // a message instead of propagating; callers look for the file.
                 bool bSuccess = PDF.MakePDF(szSelectedFiles, szPDFPath, new PFCALLBACK(PDFProgress));
+                if (!bSuccess)
+                    System.Windows.Forms.MessageBox.Show(local.GetString("strErrorOccured") + ": " + szPDFPath);
             }
             catch (System.Exception err)
             {
-                System.Windows.Forms.MessageBox.Show(local.GetString("strPDFReaderNotFound"));
+                System.Windows.Forms.MessageBox.Show(local.GetString("strErrorOccured") + ": " + err.Message);
             }
 
         }

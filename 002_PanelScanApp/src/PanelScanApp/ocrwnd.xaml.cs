@@ -85,12 +85,13 @@ namespace PanelScanApp
                     sb = new StringBuilder(size);
                     OCRWnd.LangList(sb);
 
-                    // Every split entry is added, including empty ones.
+                    // Empty entries, such as one left by a trailing '|', are skipped.
                     string[] langList = sb.ToString().Split('|');
 
                     foreach (string lang in langList)
                     {                        
-                        lang_ComboBox.Items.Add(lang);
+                        if (lang != String.Empty)
+                            lang_ComboBox.Items.Add(lang);
                     }
                 }
 
@@ -179,6 +180,8 @@ namespace PanelScanApp
                     {
                         this.Close();
                     }
+                    else
+                        System.Windows.MessageBox.Show(local.GetString("strErrorOccured") + ": " + sbOCRPath);
 
                     if (IsOpenAfterOCR.IsChecked == true)
                     {
@@ -197,8 +200,8 @@ namespace PanelScanApp
             }
             catch (System.Exception err)
             {
-                // This catches every exception with the same message, and the window stays open.
-                System.Windows.MessageBox.Show(local.GetString("strOCRNotInstalled"));
+                // The window stays open; InitSetting has already reported a missing engine.
+                System.Windows.MessageBox.Show(local.GetString("strErrorOccured") + ": " + err.Message);
             }
         }
 

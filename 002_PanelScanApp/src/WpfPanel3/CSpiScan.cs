@@ -432,6 +432,8 @@ namespace WpfPanel3
             int MaxPaperHeight = 592;
             Rect MaxSize = new Rect(0, 0, 0, 0);
 
+            // A preview that ended on the feeder or with an error leaves the flag set.
+            m_bPreviewScan = false;
             m_bScanBusy = true;
 
             m_nADFScanCount = 0;

@@ -246,7 +246,9 @@ namespace WpfPanel3
             // the unadjusted pixels.
             if (nScanMode != (int)PanelScanApp.SettingDefine.nScanMode.Binary)
             {
-                bmImage = imgProcess.ContrastAndBrightnessAndGamma(bmImage, 0, 0, 1.8);
+                System.Drawing.Bitmap bmAdjusted = imgProcess.ContrastAndBrightnessAndGamma(bmImage, 0, 0, 1.8);
+                bmImage.Dispose();
+                bmImage = bmAdjusted;
             }
             BitmapImage bitmapImage = new BitmapImage();
             using (MemoryStream memory = new MemoryStream())
@@ -258,6 +260,7 @@ namespace WpfPanel3
                 bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
                 bitmapImage.EndInit();
             }
+            bmImage.Dispose();
             ms.Dispose();
 
             int width = bitmapImage.PixelWidth;

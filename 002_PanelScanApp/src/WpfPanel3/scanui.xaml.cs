@@ -425,8 +425,9 @@ namespace WpfPanel3 {
             }
 
             // Collapses doubled backslashes that appear when stored parts already end or start
-            // with one. "C:\\Pics\\" becomes "C:\Pics\".
+            // with one. "C:\\Pics\\" becomes "C:\Pics\"; a network share keeps its leading "\\".
             string strScanPath = strScanDefaultPath.ToString().Replace("\\\\" , "\\");
+            if (strScanDefaultPath.ToString().StartsWith("\\\\")) strScanPath = "\\" + strScanPath;
             txtScanPath.Text = strScanPath;
         }
 
@@ -847,10 +848,13 @@ namespace WpfPanel3 {
         /// </summary>
         private void SetupUIControlSetting()
         {
+            // The size handler turns deskew on for Auto; a stored Auto keeps the stored deskew.
+            int nStoredAutoDeSkew = m_nMtwmIni_SettingSection_AutoDeSkew;
             // ScanSourceItem
             ComboBox_ScanSource.SelectedIndex = m_nMtwmIni_SettingSection_ScanSource;
             ComboBox_ScanMode.SelectedIndex = m_nMtwmIni_SettingSection_ScanMode;
             ComboBox_ScanSize.SelectedIndex = m_nMtwmIni_SettingSection_ScanSize;
+            if (m_nMtwmIni_SettingSection_ScanSize == 0) m_nMtwmIni_SettingSection_AutoDeSkew = nStoredAutoDeSkew;
             ComboBox_Resolution.SelectedIndex = m_nMtwmIni_SettingSection_ScanResolution;
 
             ComboBox_FileType.SelectedIndex = m_nMtwmIni_SettingSection_FileType;
@@ -1648,6 +1652,8 @@ namespace WpfPanel3 {
                 cntImg = ColorConvertTo1Bit(img, 128 - iVal);
             }
             Prescan.previewUI.Image_Preview.Source = CreateBitmapSourceFromBitmap(cntImg);
+            img.Dispose();
+            cntImg.Dispose();
         }
 
         private void Slider_Contrast_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -1667,6 +1673,8 @@ namespace WpfPanel3 {
             // stored value.
             Bitmap cntImg = SetBrightnessAndContrast(img, iVal, (int)Slider_Brightness.Value);
             Prescan.previewUI.Image_Preview.Source = CreateBitmapSourceFromBitmap(cntImg);
+            img.Dispose();
+            cntImg.Dispose();
         }
 
         #endregion
@@ -2210,6 +2218,7 @@ namespace WpfPanel3 {
 
                 MemoryStream fs = null;
                 Bitmap origBitmap = null;
+                bool bSaved = false;
 
                 // Same path with a new extension. For example "0001.jpg" with "tif" gives
                 // "0001.tif".
@@ -2268,6 +2277,7 @@ namespace WpfPanel3 {
                         origBitmap.SetResolution(nResol, nResol);
                         origBitmap.Save(strDstFileName1, dstImgFormat);
                     }
+                    bSaved = true;
                 }
                 catch (System.OutOfMemoryException)                
                 {
@@ -2285,10 +2295,10 @@ namespace WpfPanel3 {
                     System.Console.WriteLine("JPG==>TIFF/BMP/PNG conversion elapsed Time {0} ms" , timer.ElapsedMilliseconds);
 
                     Thread.Sleep(100);
-                    // Deletes the source after conversion unless PDF needs it. From here on the
-                    // page is the converted file, so its thumbnail or queue entry uses the new
+                    // Deletes the source after a saved conversion unless PDF needs it. From here on
+                    // the page is the converted file, so its thumbnail or queue entry uses the new
                     // extension.
-                    if (File.Exists(strSrcFileName))
+                    if (bSaved && File.Exists(strSrcFileName))
                     {
                         if (mSpiScanObj.IsConvertJPG2MultiPDF() != true)
                         {
@@ -2499,6 +2509,7 @@ namespace WpfPanel3 {
 
                         MemoryStream fs = null;
                         Bitmap origBitmap = null;
+                        bool bAdded = false;
 
                         try
                         {
@@ -2514,7 +2525,9 @@ namespace WpfPanel3 {
                                 // Lineart pages are reduced to 1 bit before they are added.
                                 if (m_nMtwmIni_SettingSection_ScanMode == 2)
                                 {
-                                    origBitmap = ImageProcess.CopyToBpp(origBitmap , 1);
+                                    Bitmap bmpOneBit = ImageProcess.CopyToBpp(origBitmap , 1);
+                                    origBitmap.Dispose();
+                                    origBitmap = bmpOneBit;
                                     origBitmap.SetResolution(mBitPerPixel , mBitPerPixel);
                                 }
                                 imgProc1.MakeFirstTiffPage(origBitmap , strMultiTiffFileName);
@@ -2537,31 +2550,36 @@ namespace WpfPanel3 {
                                 {
                                     if (m_nMtwmIni_SettingSection_ScanMode == 2)
                                     {
-                                        origBitmap = ImageProcess.CopyToBpp(origBitmap , 1);
+                                        Bitmap bmpOneBit = ImageProcess.CopyToBpp(origBitmap , 1);
+                                        origBitmap.Dispose();
+                                        origBitmap = bmpOneBit;
                                         origBitmap.SetResolution(mBitPerPixel , mBitPerPixel);
                                     }
                                     imgProc1.AddTiffPage(origBitmap , strMultiTiffFileName);
                                     System.Diagnostics.Debug.WriteLine("multiTiffImage.AddTiffPage {0}" , nCount);
                                 }
                             }
+                            bAdded = true;
                             GC.Collect();
                         }
                         catch (System.OutOfMemoryException ex)
                         {
                             System.Diagnostics.Debug.WriteLine("Page{0}-{1}: OutOfMemoryException-{2}" , nCount , local.GetString("strInsufficientMemory") , ex.Message);
+                            MessageBox.Show(local.GetString("strInsufficientMemory"));
                         }
                         catch (System.Exception ex)
                         {
                             System.Diagnostics.Debug.WriteLine("Page{0}-{1}: Exception-{2}" , nCount , local.GetString("strInsufficientMemory") , ex.Message);
+                            MessageBox.Show(local.GetString("strErrorOccured") + ": " + ex.Message);
                         }
                         finally
                         {
                             if (fs != null) fs.Dispose();
                             if (origBitmap != null) origBitmap.Dispose();
                             Thread.Sleep(100);
-                            // Each page file is deleted after its turn, even when adding it
-                            // failed.
-                            if (File.Exists(strDstFileName))
+                            // Each page file is deleted once it is added; a page that failed
+                            // stays, and the user is told.
+                            if (bAdded && File.Exists(strDstFileName))
                             {
                                 File.Delete(strDstFileName);
                                 System.Diagnostics.Debug.WriteLine("File Delete 6: " + strDstFileName);
@@ -2657,7 +2675,10 @@ namespace WpfPanel3 {
                 return null;
 
             MemoryStream srcFileStream = new MemoryStream(File.ReadAllBytes(srcFiileName));
-            System.Drawing.Image srcImage = System.Drawing.Image.FromStream(srcFileStream);
+            System.Drawing.Image streamImage = System.Drawing.Image.FromStream(srcFileStream);
+            // The copy no longer reads from the stream, so both can be disposed here.
+            System.Drawing.Image srcImage = new System.Drawing.Bitmap(streamImage);
+            streamImage.Dispose();
             srcFileStream.Dispose();
 
             return srcImage;
@@ -2665,10 +2686,10 @@ namespace WpfPanel3 {
 
         // #129099 Display thumbnail image error.
         private void CreateThumbnailImage(string srcFiileName , string thumbFileName) {
+            System.Drawing.Image srcImg = null;
             try
             {
             Debug.WriteLine("CreateThumbnailImage -------" + thumbFileName);
-            System.Drawing.Image srcImg;
                 
             if (mSpiScanObj.IsConvertGray2OneBit())
                 srcImg = System.Drawing.Image.FromFile(srcFiileName);
@@ -2699,6 +2720,7 @@ namespace WpfPanel3 {
                 IntPtr.Zero);
 
             thumb.Save(thumbFileName);
+            thumb.Dispose();
 
             srcImg.Dispose();
             }
@@ -2709,6 +2731,11 @@ namespace WpfPanel3 {
             catch (Exception ex) 
             {
                 Debug.WriteLine("[Exception] CreateThumbnailImage failed. " + ex.Message);
+            }
+            finally
+            {
+                // Also after a failure, so the source file is not left locked.
+                if (srcImg != null) srcImg.Dispose();
             }
         }
 
@@ -2734,9 +2761,9 @@ namespace WpfPanel3 {
 
         /// <summary>
         /// Normalises the folder to end in exactly one backslash, so "D:\Scans" and "D:\Scans\"
-        /// both become "D:\Scans\". It writes the result to the per-user INI file and to the one
-        /// beside the executable, then points the main window at the folder and its thumb
-        /// subfolder.
+        /// both become "D:\Scans\", and "\\server\share" becomes "\\server\share\". It writes the
+        /// result to the per-user INI file and to the one beside the executable, then points the
+        /// main window at the folder and its thumb subfolder.
         /// </summary>
         private void vSaveScanPathToIniFile(string strPath)
         {
@@ -2747,6 +2774,7 @@ namespace WpfPanel3 {
             string strAppPathTwo = baseDir + "Mtwm.ini";
 
             m_strSavePath = m_strSavePath.Replace("\\\\" , "\\");
+            if (strPath.StartsWith("\\\\")) m_strSavePath = "\\" + m_strSavePath;   // a network share keeps its leading \\
             lRet = WritePrivateProfileString(m_strMtwmIni_DSSectionName , "ScanDefaultPath" , m_strSavePath.ToString() , m_strMtwmIni);
             lRet = WritePrivateProfileString(m_strMtwmIni_DSSectionName , "ScanDefaultPath" , m_strSavePath.ToString() , strAppPathTwo);
 
