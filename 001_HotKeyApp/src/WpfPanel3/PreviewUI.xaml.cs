@@ -216,16 +216,19 @@ namespace WpfPanel3
             src.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
             src.UriSource = new Uri(filename);
             src.EndInit();
+            // The loops below take 4-byte BGRA pixels; a decoded JPEG is 24-bit, so it is
+            // converted first.
+            BitmapSource bgra = new FormatConvertedBitmap(src, PixelFormats.Bgra32, null, 0);
 
-            int width = src.PixelWidth;
-            int height = src.PixelHeight;
+            int width = bgra.PixelWidth;
+            int height = bgra.PixelHeight;
             // Bytes per pixel are rounded up. At 32 bits per pixel, a page 425 pixels wide gives
             // (32 + 7) / 8 = 4 and a stride of 1700.
-            int stride = width * ((src.Format.BitsPerPixel + 7) / 8);
+            int stride = width * ((bgra.Format.BitsPerPixel + 7) / 8);
             byte[] bits = new byte[height * stride];
 
 
-            WriteableBitmap wb = new WriteableBitmap(src);
+            WriteableBitmap wb = new WriteableBitmap(bgra);
 
             // Copy the current pixels to the 'bits' array
             wb.CopyPixels(bits, stride, 0);

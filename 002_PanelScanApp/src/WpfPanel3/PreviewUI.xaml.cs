@@ -262,16 +262,19 @@ namespace WpfPanel3
             }
             bmImage.Dispose();
             ms.Dispose();
+            // The loops below take 4-byte BGRA pixels; the adjusted image is 24-bit, so it is
+            // converted first.
+            BitmapSource bgra = new FormatConvertedBitmap(bitmapImage, PixelFormats.Bgra32, null, 0);
 
-            int width = bitmapImage.PixelWidth;
-            int height = bitmapImage.PixelHeight;
+            int width = bgra.PixelWidth;
+            int height = bgra.PixelHeight;
             // Bytes per pixel are rounded up. For 32 bpp, (32+7)/8 = 4, so a 425 px row is 1700
             // bytes.
-            int stride = width * ((bitmapImage.Format.BitsPerPixel + 7) / 8);
+            int stride = width * ((bgra.Format.BitsPerPixel + 7) / 8);
             byte[] pixelData = new byte[(height) * stride];
             byte TmpC;
 
-            WriteableBitmap wBitmap = new WriteableBitmap(bitmapImage);
+            WriteableBitmap wBitmap = new WriteableBitmap(bgra);
             wBitmap.CopyPixels(pixelData, stride, 0);
 
             // Image and BW modes use the adjusted image as it is.

@@ -495,6 +495,7 @@ namespace WpfPanel3
                         {
                             Prescan.scanningDlg.ScanningDlgClose();
                         }
+                        m_bScanBusy = false;
                         return;
                     }
                 }
@@ -631,6 +632,7 @@ namespace WpfPanel3
                         {
                             Prescan.scanningDlg.ScanningDlgClose();
                         }
+                        m_bScanBusy = false;
                         return;
                     }
                 }
@@ -1039,6 +1041,7 @@ namespace WpfPanel3
                                 Bitmap cloneImg = originImg.Clone(new System.Drawing.Rectangle(0, 0, originImg.Width, originImg.Height), System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                                 originImg.Dispose();
                                 cloneImg.Save(strDesFilePath + Path.ChangeExtension(file.Name, ".bmp"), ImageFormat.Bmp);
+                                cloneImg.Dispose();
                             }
                             else
                             {
@@ -1047,6 +1050,7 @@ namespace WpfPanel3
                             src.Dispose();
                             originImg.Dispose();
                             File.Delete(file.FullName);
+                            nSavedFiles++;
                             Console.WriteLine("Image Crop is finished.");
                             Prescan.scanUI.ScanImageReady((int)(IMAGE_PROCESSING_STATUS.IMAGE_PROCESSING_FINISH), m_ScanMode, m_nThreshold, nSavedFiles, m_nResolution);
                             return;
@@ -1092,7 +1096,8 @@ namespace WpfPanel3
 
                             // The scanner ran at no more than 1200 DPI. Here the image is scaled
                             // up to the resolution the user chose, which is read again from the UI
-                            // list.
+                            // list, and saved; the blank test and plain save below are the
+                            // alternatives to it.
                             if (m_HighResolutionConvert)
                             {
                                 int nRes = Convert.ToInt32(Prescan.scanUI.m_strScanUI_ScanResolution[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanResolution]);
@@ -1111,7 +1116,7 @@ namespace WpfPanel3
                                 Thread.Sleep(200);
                                 nSavedFiles++;
                             }
-                            if (m_AutoRemoveBlank)
+                            else if (m_AutoRemoveBlank)
                             {
                                 if (!imageProcess.IsBlankPage(originImg))
                                 {
@@ -1182,6 +1187,7 @@ namespace WpfPanel3
                             {
                                 originImg.Save(strDesFilePath + Path.ChangeExtension(file.Name, ".bmp"), ImageFormat.Bmp);
                             }
+                            originImg.Dispose();
                             Thread.Sleep(200);
                             nSavedFiles++;
                         }
@@ -1193,6 +1199,7 @@ namespace WpfPanel3
                                 else originImg = GrayConvertTo1Bit(originImg, m_nThreshold);
                                 originImg.SetResolution(m_nResolution, m_nResolution);
                                 originImg.Save(strDesFilePath + Path.ChangeExtension(file.Name, ".bmp"), ImageFormat.Bmp);
+                                originImg.Dispose();   // the 1-bit copy; src goes below
                             }
                             else
                             {
@@ -1218,8 +1225,11 @@ namespace WpfPanel3
             }
             catch (Exception)
             {
-                ms.Close();
-                ms.Dispose();
+                if (ms != null)
+                {
+                    ms.Close();
+                    ms.Dispose();
+                }
                 Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.IMAGE_PROCESSING_FINISH, m_ScanMode, m_nThreshold, nSavedFiles, m_nResolution);
                 MessageBox.Show(local.GetString("strInsufficientMemory"));
             }

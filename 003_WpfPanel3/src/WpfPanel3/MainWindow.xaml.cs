@@ -528,8 +528,9 @@ namespace WpfPanel3
             m_nMtwmIni_SettingSection_TextEnhanced = GetPrivateProfileInt(m_strMtwmIni_SettingSectionName, "TextEnhanced", 0, m_strMtwmIni);
 
             // Overlap stopping depends on multi-feed detection, so it is forced off while
-            // detection is off. The same pairing drives the overlap checkbox's IsEnabled.
-            if (bUltrasonic && m_nMtwmIni_SettingSection_UltrasonicMultiFeedDetection == 0)
+            // detection is off or the device has none. The same pairing drives the overlap
+            // checkbox's IsEnabled.
+            if (!bUltrasonic || m_nMtwmIni_SettingSection_UltrasonicMultiFeedDetection == 0)
             {
                 m_nMtwmIni_SettingSection_StopScanWhenOverlap = 0;
             }
@@ -942,7 +943,7 @@ namespace WpfPanel3
             }
 
             // Line art previews as a 1-bit threshold driven only by brightness, so contrast is
-            // disabled.
+            // disabled; otherwise it follows the auto setting above.
             if (m_nMtwmIni_SettingSection_ScanMode == 2)  // black and white mode (Lineart)
             {
                 Slider_Contrast.IsEnabled = false;
@@ -950,7 +951,7 @@ namespace WpfPanel3
             }
             else
             {
-                Slider_Contrast.IsEnabled = true;
+                Slider_Contrast.IsEnabled = (m_nMtwmIni_SettingSection_AutoBrightnessContrast == 0);
                 Slider_Contrast.Foreground = System.Windows.Media.Brushes.Black;
             }
 
@@ -1210,10 +1211,14 @@ namespace WpfPanel3
                     itm2.Visibility = System.Windows.Visibility.Collapsed;
                 }
                 
-                if (m_nMtwmIni_SettingSection_ScanMode == 2)
-                    m_nMtwmIni_SettingSection_FileType = 1;
-                else
-                    m_nMtwmIni_SettingSection_FileType = 0;
+                // Only a type left at -1 by a cleared list falls back to the mode's default.
+                if (m_nMtwmIni_SettingSection_FileType < 0)
+                {
+                    if (m_nMtwmIni_SettingSection_ScanMode == 2)
+                        m_nMtwmIni_SettingSection_FileType = 1;
+                    else
+                        m_nMtwmIni_SettingSection_FileType = 0;
+                }
             }
         }
 
@@ -1581,7 +1586,7 @@ namespace WpfPanel3
             int k = 0;
             // Steps one 4-byte pixel at a time in B, G, R, A order, the memory layout of
             // Format32bppArgb. The alpha byte at k + 3 is never changed.
-            while (k + 4 < pixelBuffer.Length)
+            while (k + 4 <= pixelBuffer.Length)
             {
                 // Brightness is added to the raw byte before contrast stretches around mid-grey
                 // 0.5. Example: byte 100, brightness 20, factor 4 gives (120/255 - 0.5) * 4 + 0.5
@@ -1790,6 +1795,8 @@ namespace WpfPanel3
 
 
             Prescan.previewUI.Image_Preview.Source = CreateBitmapSourceFromBitmap(resultBmp);
+            sourceBitmap.Dispose();
+            resultBmp.Dispose();
         }
 
         /// <summary>
@@ -1809,6 +1816,8 @@ namespace WpfPanel3
             // No line-art branch here; the contrast slider is disabled while line art is selected.
             System.Drawing.Bitmap resultBmp = SetBrightnessAndContrast(sourceBitmap, iPos, (int)Slider_Brightness.Value);
             Prescan.previewUI.Image_Preview.Source = CreateBitmapSourceFromBitmap(resultBmp);
+            sourceBitmap.Dispose();
+            resultBmp.Dispose();
         }
 
         /// <summary>
@@ -2120,7 +2129,9 @@ namespace WpfPanel3
         {
             // Clear temp directory
 
-            if (Directory.Exists(m_strSavePath))
+            // Only the program's own ADFScanner folder is cleared; a folder the user browsed to
+            // keeps its files.
+            if (Directory.Exists(m_strSavePath) && m_strSavePath == m_strLocalAppData + @"\ADFScanner\")
             {
                 // Only files are deleted. A remaining subfolder makes the scan return without a
                 // message.
@@ -2406,15 +2417,14 @@ namespace WpfPanel3
 
                         while (true)
                         {
-                            // ReadLine returns null once the other end disconnects. The loop then
-                            // keeps polling every 200 ms until ImageTransferFinished arrives or
-                            // the thread is aborted.
-                            if ((data = sr.ReadLine()) != null)
+                            // ReadLine returns null once the other end disconnects, which ends
+                            // the wait as ImageTransferFinished does.
+                            if ((data = sr.ReadLine()) != null || !pipeServer.IsConnected)
                             {
                                 Debug.WriteLine("[ScanUI ImageTranfer Server] {0}: {1}", DateTime.Now, data);
-                                // ImageTransferFinished is the only message acted on; any other
-                                // line is logged and dropped.
-                                if (data == "ImageTransferFinished")
+                                // ImageTransferFinished (or a disconnect) is the only message acted
+                                // on; any other line is logged and dropped.
+                                if (data == "ImageTransferFinished" || !pipeServer.IsConnected)
                                 {
                                     Prescan.scanningDlg.ScanningDlgClose();
                                     m_isScanning = false;

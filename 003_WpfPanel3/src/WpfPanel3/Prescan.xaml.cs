@@ -215,7 +215,9 @@ namespace WpfPanel3
             Rect rcImage = _clp.ClippingRectangle;
 
             string fileName = Prescan.scanUI.m_strLocalAppDataScannerDir + "\\" + Prescan.scanUI.m_strMtwmIni_PreScanFile;
-            BitmapImage image = LoadImage(fileName);
+            // The loops below take 4-byte BGRA pixels; a decoded JPEG is 24-bit, so it is
+            // converted first.
+            BitmapSource image = new FormatConvertedBitmap(LoadImage(fileName), PixelFormats.Bgra32, null, 0);
 
             int width = image.PixelWidth;
             int height = image.PixelHeight;
