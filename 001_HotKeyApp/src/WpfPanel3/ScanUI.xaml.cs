@@ -1211,9 +1211,9 @@ namespace WpfPanel3
                 Prescan.scanUI = null;
             }
 
-            // The values are stored as combobox indexes in decimal text, in the per-user copy and
-            // in the section named by CaseInfo. ReadMtwmIni_SettingSectionNameItem reads them back
-            // as integers on the next load.
+            // The values (combobox indexes, slider values) are stored in decimal text, in the
+            // per-user copy and in the section named by CaseInfo.
+            // ReadMtwmIni_SettingSectionNameItem reads them back as integers on the next load.
             long rval;
             rval = WritePrivateProfileString(m_strMtwmIni_SettingSectionName, "ScanMode", m_nMtwmIni_SettingSection_ScanMode.ToString(), m_strMtwmIni);
             rval = WritePrivateProfileString(m_strMtwmIni_SettingSectionName, "ScanSource", m_nMtwmIni_SettingSection_ScanSource.ToString(), m_strMtwmIni);

@@ -262,7 +262,7 @@ namespace WpfPanel3
             }
             bmImage.Dispose();
             ms.Dispose();
-            // The loops below take 4-byte BGRA pixels; the adjusted image is 24-bit, so it is
+            // The loops below take 4-byte BGRA pixels; the image above is 24-bit, so it is
             // converted first.
             BitmapSource bgra = new FormatConvertedBitmap(bitmapImage, PixelFormats.Bgra32, null, 0);
 
