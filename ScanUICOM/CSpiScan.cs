@@ -28,7 +28,7 @@ namespace ScanUICOM
             public Int16 LeftFramesWhole;
             public UInt16 LeftFramesFrac;
             public Int16 TopFramesWhole;
-            public UInt16 ToptFramesFrac;
+            public UInt16 TopFramesFrac;
             public Int16 RightFramesWhole;
             public UInt16 RightFramesFrac;
             public Int16 BottomFramesWhole;
@@ -66,7 +66,7 @@ namespace ScanUICOM
         public static extern int ADF_Close();
 
         [DllImport("ADFSpi.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode)]
-        public static extern int ADF_SetParameters(string strSaveParh, string strSaveFilename, ADF_SETPARAMETERS param);
+        public static extern int ADF_SetParameters(string strSavePath, string strSaveFilename, ADF_SETPARAMETERS param);
 
         [DllImport("ADFSpi.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Auto)]
         public static extern int ADF_StartScan(PFSCANNINGCALLBACK pfScanningCallback);
@@ -117,7 +117,7 @@ namespace ScanUICOM
             if (m_Parameter.IsFeeder == 0 && !bIsADFOnly) param.nScanSource = 0;
             else param.nScanSource = m_Parameter.IsDuplex != 0 ? 5 : 4;
             param.nScanArea_x1 = ToPixels(m_Parameter.LeftFramesWhole, m_Parameter.LeftFramesFrac, param.nScanDPI);
-            param.nScanArea_y1 = ToPixels(m_Parameter.TopFramesWhole, m_Parameter.ToptFramesFrac, param.nScanDPI);
+            param.nScanArea_y1 = ToPixels(m_Parameter.TopFramesWhole, m_Parameter.TopFramesFrac, param.nScanDPI);
             param.nScanArea_x2 = ToPixels(m_Parameter.RightFramesWhole, m_Parameter.RightFramesFrac, param.nScanDPI);
             param.nScanArea_y2 = ToPixels(m_Parameter.BottomFramesWhole, m_Parameter.BottomFramesFrac, param.nScanDPI);
             param.nBrightness = m_Parameter.Brightness * 100 / 1000;

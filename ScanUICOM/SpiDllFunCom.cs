@@ -48,7 +48,7 @@ namespace ScanUICOM
 
         private Thread g_uiThread = null;
 
-        Mutex m;
+        Mutex m_ScanUIMutex;
         String g_mutexName = String.Empty;
 
         String m_strScanUITitle;
@@ -76,12 +76,11 @@ namespace ScanUICOM
 
         public void GetCallback(IntPtr callback)
         {
-            IntPtr funPtr = callback;
             // The delegate wraps the host's native function pointer. With no
             // UnmanagedFunctionPointer attribute the default calling convention applies, and the
             // host function must take two 4-byte BOOLs and a writable character buffer, in that
             // order.
-            g_cbFunc = (CallbackFunction)Marshal.GetDelegateForFunctionPointer(funPtr, typeof(CallbackFunction));
+            g_cbFunc = (CallbackFunction)Marshal.GetDelegateForFunctionPointer(callback, typeof(CallbackFunction));
         }
         public void Initialize()
         {
@@ -397,9 +396,9 @@ namespace ScanUICOM
                 g_uiHandle = IntPtr.Zero;
             }
                         
-            // m is the handle kept by IsScanUIOpened when it found the ScanUI mutex (null when it
+            // m_ScanUIMutex is the handle kept by IsScanUIOpened when it found the ScanUI mutex (null when it
             // did not). ScanUI owns that mutex, so this side only closes its handle.
-            if (m != null) m.Close();
+            if (m_ScanUIMutex != null) m_ScanUIMutex.Close();
             Debug.WriteLine("Mutex is released");
         }
 
@@ -801,22 +800,22 @@ namespace ScanUICOM
             String strUiTitle = stbuffer.ToString();
             String strMutexName = "New_ScanUI_" + strUiTitle;
             g_mutexName = strMutexName;
-            Boolean createdNew = false;
+            Boolean bNotFound = false;
 
             Debug.WriteLine("IF Mutex Name = " + strMutexName);
             try
             {
                 // Succeeds only if another process created the mutex; a missing one throws and
-                // means no ScanUI is running. The opened handle stays in m for CloseUI.
-                m = System.Threading.Mutex.OpenExisting(strMutexName);
+                // means no ScanUI is running. The opened handle stays in m_ScanUIMutex for CloseUI.
+                m_ScanUIMutex = System.Threading.Mutex.OpenExisting(strMutexName);
             }
             catch (System.Threading.WaitHandleCannotBeOpenedException)
             {
                 Debug.WriteLine("ScanUI does not exist.");
-                createdNew = true;
+                bNotFound = true;
             }
 
-            if (createdNew)
+            if (bNotFound)
             {
                 Debug.WriteLine("ScanUI is not opened.");
                 return false;
@@ -844,7 +843,7 @@ namespace ScanUICOM
             scanPara.LeftFramesWhole = LeftFramesWhole;
             scanPara.LeftFramesFrac = LeftFramesFrac;
             scanPara.TopFramesWhole = TopFramesWhole;
-            scanPara.ToptFramesFrac = ToptFramesFrac;
+            scanPara.TopFramesFrac = ToptFramesFrac;
             scanPara.RightFramesWhole = RightFramesWhole;
             scanPara.RightFramesFrac = RightFramesFrac;
             scanPara.BottomFramesWhole = BottomFramesWhole;
