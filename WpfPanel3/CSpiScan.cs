@@ -54,7 +54,7 @@ namespace WpfPanel3
         [DllImport("ADFSpi.dll", EntryPoint = "ADF_Close", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Auto)]
         public static extern int ADF_Close();
         [DllImport("ADFSpi.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "ADF_SetParameters")]
-        public static extern int ADF_SetParameters(String strSaveParh, String strSaveFilename, ADF_SETPARAMETERS param);
+        public static extern int ADF_SetParameters(String strSavePath, String strSaveFilename, ADF_SETPARAMETERS param);
         [DllImport("ADFSpi.dll", EntryPoint = "ADF_StartScan")]
         public static extern int ADF_StartScan(PFSCANNINGCALLBACK pfScanningCallback);
         [DllImport("ADFSpi.dll", EntryPoint = "ADF_StopScan")]
@@ -231,7 +231,7 @@ namespace WpfPanel3
                             Prescan.scanningDlg.ScanningDlgClose();
                             Prescan.scanUI.TerminateThread();
                         }
-                        Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
+                        Prescan.scanUI.ScanImageReady((byte)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
 
                     }
                     else if (!m_bPreviewScan && Prescan.scanUI.m_strScanUI_ScanSource[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSource] == "Flatbed")
@@ -299,7 +299,7 @@ namespace WpfPanel3
                             imgProcessThread = new Thread(new ThreadStart(DoImageProcess));
                             imgProcessThread.Start();
                         }
-                        Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.SCANNING, m_ScanMode, m_nThreshold, m_nADFScanCount, m_nResolution);
+                        Prescan.scanUI.ScanImageReady((byte)IMAGE_PROCESSING_STATUS.SCANNING, m_ScanMode, m_nThreshold, m_nADFScanCount, m_nResolution);
                     }
                     break;
                 case ADF_STATUS_CANCEL:
@@ -314,12 +314,12 @@ namespace WpfPanel3
                             Prescan.scanningDlg.ScanningDlgClose();
                             Prescan.scanUI.TerminateThread();
                         }
-                        Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
+                        Prescan.scanUI.ScanImageReady((byte)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
                     }
                     // With pages already scanned and none of these options on, the pages scanned
                     // so far are reported as processed.
                     if (!m_AutoCrop && !m_AutoRemoveBlank && !m_HighResolutionConvert && !m_bIsAutoCropOnFlatbed && m_nADFScanCount != 0)
-                        Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.IMAGE_PROCESSING_FINISH, m_ScanMode, m_nThreshold, m_nADFScanCount, m_nResolution);
+                        Prescan.scanUI.ScanImageReady((byte)IMAGE_PROCESSING_STATUS.IMAGE_PROCESSING_FINISH, m_ScanMode, m_nThreshold, m_nADFScanCount, m_nResolution);
                     // This status is shown to the user as a double feed.
                     MessageBox.Show(local.GetString("strDoubleFeedOccurred"), strMsgTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     break;
@@ -331,7 +331,7 @@ namespace WpfPanel3
                         Prescan.scanningDlg.ScanningDlgClose();
                         Prescan.scanUI.TerminateThread();
                     }
-                    Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
+                    Prescan.scanUI.ScanImageReady((byte)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
                     MessageBox.Show(local.GetString("strNoPaper"), strMsgTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     break;
                 case ADF_STATUS_PAPER_SKEW:
@@ -344,10 +344,10 @@ namespace WpfPanel3
                             Prescan.scanningDlg.ScanningDlgClose();
                             Prescan.scanUI.TerminateThread();
                         }
-                        Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
+                        Prescan.scanUI.ScanImageReady((byte)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
                     }
                     if (!m_AutoCrop && !m_AutoRemoveBlank && !m_HighResolutionConvert && !m_bIsAutoCropOnFlatbed && m_nADFScanCount != 0)
-                            Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.IMAGE_PROCESSING_FINISH, m_ScanMode, m_nThreshold, m_nADFScanCount, m_nResolution);
+                            Prescan.scanUI.ScanImageReady((byte)IMAGE_PROCESSING_STATUS.IMAGE_PROCESSING_FINISH, m_ScanMode, m_nThreshold, m_nADFScanCount, m_nResolution);
                     MessageBox.Show(local.GetString("strPaperSkew"), strMsgTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     break;
                 case ADF_STATUS_PAPER_JAM:
@@ -361,10 +361,10 @@ namespace WpfPanel3
                             Prescan.scanningDlg.ScanningDlgClose();
                             Prescan.scanUI.TerminateThread();
                         }
-                        Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
+                        Prescan.scanUI.ScanImageReady((byte)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
                     }
                     if (!m_AutoCrop && !m_AutoRemoveBlank && !m_HighResolutionConvert && !m_bIsAutoCropOnFlatbed && m_nADFScanCount != 0)
-                        Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.IMAGE_PROCESSING_FINISH, m_ScanMode, m_nThreshold, m_nADFScanCount, m_nResolution);
+                        Prescan.scanUI.ScanImageReady((byte)IMAGE_PROCESSING_STATUS.IMAGE_PROCESSING_FINISH, m_ScanMode, m_nThreshold, m_nADFScanCount, m_nResolution);
                     MessageBox.Show(local.GetString("strPaperJam"), strMsgTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     break;
                 case ADF_STATUS_COVER_OPEN:
@@ -381,10 +381,10 @@ namespace WpfPanel3
                             Prescan.scanningDlg.ScanningDlgClose();
                             Prescan.scanUI.TerminateThread();
                         }
-                        Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
+                        Prescan.scanUI.ScanImageReady((byte)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
                     }
                     if (!m_AutoCrop && !m_AutoRemoveBlank && !m_HighResolutionConvert && !m_bIsAutoCropOnFlatbed && m_nADFScanCount != 0)
-                        Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.IMAGE_PROCESSING_FINISH, m_ScanMode, m_nThreshold, m_nADFScanCount, m_nResolution);
+                        Prescan.scanUI.ScanImageReady((byte)IMAGE_PROCESSING_STATUS.IMAGE_PROCESSING_FINISH, m_ScanMode, m_nThreshold, m_nADFScanCount, m_nResolution);
                     break;
                 case ADF_STATUS_CALIBRATION:
                     ADF_Close();
@@ -402,7 +402,7 @@ namespace WpfPanel3
                         String CalFile = path + @"\Calibration Utility";
                         Process.Start(CalFile);
                     }
-                    Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
+                    Prescan.scanUI.ScanImageReady((byte)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
                     break;
                 case ADF_STATUS_SCANNER_NOT_EXIST:
                     ADF_Close();
@@ -412,7 +412,7 @@ namespace WpfPanel3
                         Prescan.scanningDlg.ScanningDlgClose();
                         Prescan.scanUI.TerminateThread();
                     }
-                    Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
+                    Prescan.scanUI.ScanImageReady((byte)IMAGE_PROCESSING_STATUS.FINISH, m_ScanMode, m_nThreshold, 0, m_nResolution);
                     MessageBox.Show(local.GetString("strScannerNotFound"), strMsgTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     break;
                 default: break;
@@ -420,7 +420,7 @@ namespace WpfPanel3
             return true;
         }
        
-        #region ImagePorcessingFunction
+        #region ImageProcessingFunction
         /// <summary>
         /// True when any post-scan step is enabled for the current scan.
         /// </summary>
@@ -692,22 +692,22 @@ namespace WpfPanel3
             {
                 case 0:
                     {
-                        param.nScanMode = (int)(SCAN_MODE.COLOR);
-                        m_ScanMode = (int)(SCAN_MODE.COLOR);
+                        param.nScanMode = (int)SCAN_MODE.COLOR;
+                        m_ScanMode = (int)SCAN_MODE.COLOR;
                         break;
                     }
                 case 1:
                     {
-                        param.nScanMode = (int)(SCAN_MODE.GRAY);
-                        m_ScanMode = (int)(SCAN_MODE.GRAY);
+                        param.nScanMode = (int)SCAN_MODE.GRAY;
+                        m_ScanMode = (int)SCAN_MODE.GRAY;
                         break;
                     }
                 // B&W is scanned as gray and turned into 1 bpp in software with m_nThreshold, so
                 // the driver's brightness is zeroed.
                 case 2:
                     {
-                        param.nScanMode = (int)(SCAN_MODE.GRAY);
-                        m_ScanMode = (int)(SCAN_MODE.BW);
+                        param.nScanMode = (int)SCAN_MODE.GRAY;
+                        m_ScanMode = (int)SCAN_MODE.BW;
                         param.nBrightness = 0;
                         break;
                     }
@@ -734,8 +734,8 @@ namespace WpfPanel3
             // nScanDPI / 100 is integer division, so 250 DPI counts as 2. The result is then
             // rounded down to a multiple of 8. A preview width of 425 at 300 DPI gives 1275, then
             // 1272.
-            rectPageSize.Width = (double)(Prescan.scanUI.m_nMtwmIni_PreScanWidth * (param.nScanDPI / 100) / SIZE_OFFSET * SIZE_OFFSET);
-            rectPageSize.Height = (double)(Prescan.scanUI.m_nMtwmIni_PreScanHeight * (param.nScanDPI / 100) / SIZE_OFFSET * SIZE_OFFSET);
+            rectPageSize.Width = Prescan.scanUI.m_nMtwmIni_PreScanWidth * (param.nScanDPI / 100) / SIZE_OFFSET * SIZE_OFFSET;
+            rectPageSize.Height = Prescan.scanUI.m_nMtwmIni_PreScanHeight * (param.nScanDPI / 100) / SIZE_OFFSET * SIZE_OFFSET;
             param.nScanArea_x1 = 0;
             param.nScanArea_y1 = 0;
             param.nScanArea_x2 = 0;
@@ -777,7 +777,7 @@ namespace WpfPanel3
             }
 
             // The Auto size turns on auto crop for either source.
-            if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize == (int)(CSI.SCAN_SIZE.AUTO))
+            if (Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize == (int)CSI.SCAN_SIZE.AUTO)
                 m_AutoCrop = true;
             else m_AutoCrop = false;
 
@@ -1066,7 +1066,7 @@ namespace WpfPanel3
                             if (src.HorizontalResolution == 200f) remedyImg = imageProcess.Contrast(remedyImg, 0, -25);
                             else if (src.HorizontalResolution == 300f) remedyImg = imageProcess.Contrast(remedyImg, 0, -10);
                             else if (src.HorizontalResolution == 600f) remedyImg = imageProcess.Contrast(remedyImg, 0, -20);
-                            remedyImg = imageProcess.ConvolutionFilterForMean3x3Blur(remedyImg, (double)(1.0 / 9.0), 0);
+                            remedyImg = imageProcess.ConvolutionFilterForMean3x3Blur(remedyImg, 1.0 / 9.0, 0);
                             remedyImg = imageProcess.ConvolutionFilter(remedyImg, false);
                             if (m_AutoDeskew)
                             {
@@ -1230,7 +1230,7 @@ namespace WpfPanel3
                     ms.Close();
                     ms.Dispose();
                 }
-                Prescan.scanUI.ScanImageReady((int)IMAGE_PROCESSING_STATUS.IMAGE_PROCESSING_FINISH, m_ScanMode, m_nThreshold, nSavedFiles, m_nResolution);
+                Prescan.scanUI.ScanImageReady((byte)IMAGE_PROCESSING_STATUS.IMAGE_PROCESSING_FINISH, m_ScanMode, m_nThreshold, nSavedFiles, m_nResolution);
                 MessageBox.Show(local.GetString("strInsufficientMemory"));
             }
         }

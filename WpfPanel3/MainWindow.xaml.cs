@@ -814,7 +814,7 @@ namespace WpfPanel3
                 
 
                 // Custom size rule.  Force not use deskew function
-                if (m_nMtwmIni_SettingSection_ScanSize != 0)    // Not auto
+                if (m_nMtwmIni_SettingSection_ScanSize != (int)CSI.SCAN_SIZE.AUTO)    // Not auto
                 {
                     // A fixed paper size turns deskew off and locks the checkbox.
                     // ComboBox_ScanSize_SelectionChanged applies the same rule.
@@ -1398,7 +1398,7 @@ namespace WpfPanel3
             m_nMtwmIni_SettingSection_ScanSize = nSelectedIndex;
 
 
-            if (m_nMtwmIni_SettingSection_ScanSize != 0)
+            if (m_nMtwmIni_SettingSection_ScanSize != (int)CSI.SCAN_SIZE.AUTO)
             {
                 m_nMtwmIni_SettingSection_AutoDeSkew = 0;    // Not use auto     
                 if (m_nMtwmIni_SettingSection_AutoDeSkew == 0)
@@ -1770,7 +1770,7 @@ namespace WpfPanel3
             // and 12.4 stays 12.
             if (dPos > 0) dPos = dPos + 0.5;
             else if (dPos < 0) dPos = dPos - 0.5;
-            int iPos = (int)(dPos);
+            int iPos = (int)dPos;
             TextBlock_Brightness.Text = iPos.ToString();
 
             m_nMtwmIni_SettingSection_Brightness = iPos;
@@ -1807,7 +1807,7 @@ namespace WpfPanel3
             double dPos = Slider_Contrast.Value;
             if (dPos > 0) dPos = dPos + 0.5;
             else if (dPos < 0) dPos = dPos - 0.5;
-            int iPos = (int)(dPos);
+            int iPos = (int)dPos;
             TextBlock_Contrast.Text = iPos.ToString();
 
             m_nMtwmIni_SettingSection_Contrast = iPos;
@@ -2468,12 +2468,11 @@ namespace WpfPanel3
         {
             try
             {
-                byte bTheshold = (byte)nThreshold;
-                String strMsg = String.Empty; ;
+                String strMsg = String.Empty;
 
                 // Status 0 ends the run directly. Statuses 1 and 2 leave the buttons disabled
                 // until PipeServerStart receives ImageTransferFinished.
-                if (bScanStatus == 0)    // real scan finished
+                if (bScanStatus == (byte)IMAGE_PROCESSING_STATUS.FINISH)    // real scan finished
                 {
                     // Invoke blocks the calling thread until the UI thread has re-enabled the
                     // buttons.
@@ -2484,7 +2483,7 @@ namespace WpfPanel3
                         Button_Scan.IsEnabled = true;
                     }));
                 }
-                else if (bScanStatus == 1)    // ADF scan ready
+                else if (bScanStatus == (byte)IMAGE_PROCESSING_STATUS.SCANNING)    // ADF scan ready
                 {
                     if (g_sw != null)
                     {
@@ -2507,7 +2506,7 @@ namespace WpfPanel3
                         pipeServerThread.Start();
                     }
                 }
-                else if (bScanStatus == 2)    // flatbed scan ready
+                else if (bScanStatus == (byte)IMAGE_PROCESSING_STATUS.IMAGE_PROCESSING_FINISH)    // flatbed scan ready
                 {
                     if (g_sw != null)
                     {
