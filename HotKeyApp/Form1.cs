@@ -2001,7 +2001,7 @@ namespace HotKeyApp
         {
             // Output is named from the current time as MMddyy-HHmmss.pdf in strPDFPath. Source
             // paths are joined with '|', including a trailing one, e.g. C:\t\a.jpg|C:\t\b.jpg|.
-            // Only .jpg, .bmp and .tif files are included, and the file opens only if PDF_Excute
+            // Only .jpg, .bmp and .tif files are included, and the file opens only if PDF_Execute
             // produced it.
             string strDate = System.DateTime.Now.ToString("MMddyy-HHmmss");
             StringBuilder strPDF = new StringBuilder(strPDFPath + "\\" + strDate + ".pdf");
@@ -2018,7 +2018,7 @@ namespace HotKeyApp
             }
             PDF pdf = new PDF();
             pdf.InitSettings();
-            pdf.PDF_Excute(strFiles, strPDF);
+            pdf.PDF_Execute(strFiles, strPDF);
             try
             {
                 if (File.Exists(strPDF.ToString()))
@@ -2055,7 +2055,7 @@ namespace HotKeyApp
             OCR ocr = new OCR();
             // The language is passed as the name stored in the settings, e.g. English or Chinese
             // Simplified.
-            ocr.OCR_Excute(strFiles, strPDF, new StringBuilder(strOCR_Lang));
+            ocr.OCR_Execute(strFiles, strPDF, new StringBuilder(strOCR_Lang));
             try
             {
                 if (File.Exists(strPDF.ToString()))

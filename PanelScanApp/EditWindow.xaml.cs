@@ -129,7 +129,7 @@ namespace PanelScanApp
         /// The image starts at fit-to-viewport height, and crop, apply and save stay disabled until
         /// the user acts.
         /// </summary>
-        private void Window_Loaded_1(object sender, RoutedEventArgs e)
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             currImgHandler = new CurrentImageHandler();
             EditFilePath = MainWnd.Edit_FilePath(String.Empty);
@@ -513,7 +513,7 @@ namespace PanelScanApp
             flWnd.ShowDialog();
         }
 
-        private void Window_Closing_1(object sender, System.ComponentModel.CancelEventArgs e)
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
         }
 

@@ -95,8 +95,8 @@ namespace PanelScanApp
         {
             // This takes the text before the first '-'. For "20150103-101500.jpg" it returns
             // "20150103".
-            string[] splictedName = FileName.Split('-');
-            string dayPart = splictedName[0];
+            string[] splitName = FileName.Split('-');
+            string dayPart = splitName[0];
             return dayPart;
         }
 
@@ -105,8 +105,8 @@ namespace PanelScanApp
             // This takes the text between the first and second '-', cut to six characters, so
             // "20150103-101500.jpg" gives "101500". A name without a '-' throws here, which is why
             // the caller checks index 8 first.
-            string[] splictedName = FileName.Split('-');
-            string timePart = splictedName[1];
+            string[] splitName = FileName.Split('-');
+            string timePart = splitName[1];
             if (timePart.Length > 6)
                 timePart = timePart.Substring(0, 6);
             return timePart;
@@ -374,7 +374,7 @@ namespace PanelScanApp
             }
         }
 
-        private void SyncThumbFolder(string _thumbfolder, string srcFileFodler)
+        private void SyncThumbFolder(string _thumbfolder, string srcFileFolder)
         {
             // 產生filter filename string array
             string[] extensions = { ".jpg", ".bmp", ".tif", ".png", ".pdf" };
@@ -384,7 +384,7 @@ namespace PanelScanApp
                 Directory.CreateDirectory(_thumbfolder);
             }
 
-            var directoryInfo = new DirectoryInfo(srcFileFodler);
+            var directoryInfo = new DirectoryInfo(srcFileFolder);
             // EnumerateFiles lists only the top level, so the thumb subfolder itself is never
             // treated as a source. The extension check is case-insensitive, so ".JPG" counts as
             // well.
@@ -426,7 +426,7 @@ namespace PanelScanApp
                 // Removing ".thumb" and taking the parent of the thumb folder gives back the
                 // source path. A thumb whose source is gone is deleted here, so the list never
                 // shows a file that no longer exists.
-                string _srcFilename = srcFileFodler + @"\" + Path.GetFileNameWithoutExtension(f.FullName);
+                string _srcFilename = srcFileFolder + @"\" + Path.GetFileNameWithoutExtension(f.FullName);
 
                 if (!File.Exists(_srcFilename)) {
                     File.Delete(f.FullName);
@@ -438,36 +438,36 @@ namespace PanelScanApp
            
         }
 
-        private void CreateThumbnailImage(string srcFiileName, string thumbFileName)
+        private void CreateThumbnailImage(string srcFileName, string thumbFileName)
         {
             try
             {
-                System.Diagnostics.Debug.WriteLine("[Main Window] CreateThumbnailImage: " + srcFiileName);
+                System.Diagnostics.Debug.WriteLine("[Main Window] CreateThumbnailImage: " + srcFileName);
 
                 // The file is read into memory first, so no handle stays open on the source while
                 // the image is decoded. The image reads from the stream until both are disposed.
-                byte[] fileContents = System.IO.File.ReadAllBytes(srcFiileName);
+                byte[] fileContents = System.IO.File.ReadAllBytes(srcFileName);
                 System.IO.MemoryStream byteStream = new System.IO.MemoryStream(fileContents);
                 System.Drawing.Image myImg = System.Drawing.Image.FromStream(byteStream);
 
                 // The first pair of branches and the second pair together leave the shorter side
-                // at 120 and scale the longer side. For 1600x1200, imageHieght becomes
+                // at 120 and scale the longer side. For 1600x1200, imageHeight becomes
                 // 1600*120/1200 = 160 and then imageWidth becomes 1200*160/1600 = 120.
                 // GetThumbnailImage takes width first, so the result is 160x120. A 1200x1600 image
                 // gives 120x160, and a square image stays 120x120.
-                int imageHieght = 120;
+                int imageHeight = 120;
                 int imageWidth = 120;
                 if (myImg.Width > myImg.Height)
-                    imageHieght = (myImg.Width * imageWidth / myImg.Height);
+                    imageHeight = (myImg.Width * imageWidth / myImg.Height);
                 else if (myImg.Width < myImg.Height)
-                    imageWidth = (myImg.Height * imageHieght / myImg.Width);
+                    imageWidth = (myImg.Height * imageHeight / myImg.Width);
 
                 if (myImg.Width > myImg.Height)
-                    imageWidth = (myImg.Height * imageHieght / myImg.Width);
+                    imageWidth = (myImg.Height * imageHeight / myImg.Width);
                 else if (myImg.Width < myImg.Height)
-                    imageHieght = (myImg.Width * imageWidth / myImg.Height);
+                    imageHeight = (myImg.Width * imageWidth / myImg.Height);
 
-                 System.Drawing.Image tmpThumbImage = myImg.GetThumbnailImage(imageHieght, imageWidth, () => false, IntPtr.Zero);
+                 System.Drawing.Image tmpThumbImage = myImg.GetThumbnailImage(imageHeight, imageWidth, () => false, IntPtr.Zero);
                  tmpThumbImage.Save(thumbFileName);
                  tmpThumbImage.Dispose();
                  myImg.Dispose();
@@ -477,11 +477,11 @@ namespace PanelScanApp
             {
                 // GDI+ also reports formats it cannot read as OutOfMemoryException, so that case
                 // is retried with the WPF decoder instead of being only logged.
-                CreateThumbnailImage1(srcFiileName, thumbFileName);
+                CreateThumbnailImageWithWPF(srcFileName, thumbFileName);
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine(ex.Message + " in CreateThumbnailImage: " + srcFiileName);
+                System.Diagnostics.Debug.WriteLine(ex.Message + " in CreateThumbnailImage: " + srcFileName);
             }
             finally
             {
@@ -525,13 +525,13 @@ namespace PanelScanApp
             return bdPhotoDecoder.Frames[0];
         }
      
-        private void CreateThumbnailImage1(string srcFiileName, string thumbFileName)
+        private void CreateThumbnailImageWithWPF(string srcFileName, string thumbFileName)
         {
             try
             {
-                System.Diagnostics.Debug.WriteLine("[Main Window] CreateThumbnailImage1: " + srcFiileName);
+                System.Diagnostics.Debug.WriteLine("[Main Window] CreateThumbnailImageWithWPF: " + srcFileName);
 
-                byte[] fileContents = System.IO.File.ReadAllBytes(srcFiileName);
+                byte[] fileContents = System.IO.File.ReadAllBytes(srcFileName);
                 System.IO.Stream streamPhoto = new MemoryStream(fileContents);
                 BitmapFrame bfPhoto = ReadBitmapFrame(streamPhoto);
 
@@ -561,12 +561,12 @@ namespace PanelScanApp
             {
                 // Only the unfinished thumb goes; the user's image stays.
                 System.IO.File.Delete(thumbFileName);
-                System.Diagnostics.Debug.WriteLine("[Main Window] (out of memory) File Delete in CreateThumbnailImage1: " + thumbFileName);
+                System.Diagnostics.Debug.WriteLine("[Main Window] (out of memory) File Delete in CreateThumbnailImageWithWPF: " + thumbFileName);
             }
             catch (Exception ex)
             {
                 System.IO.File.Delete(thumbFileName);
-                System.Diagnostics.Debug.WriteLine("[Main Window] File Delete in CreateThumbnailImage1: " + ex.Message + "---" + thumbFileName);
+                System.Diagnostics.Debug.WriteLine("[Main Window] File Delete in CreateThumbnailImageWithWPF: " + ex.Message + "---" + thumbFileName);
             }
             finally
             {
@@ -683,10 +683,10 @@ namespace PanelScanApp
                         string tmptargetFolderName = dlg.FileName;
                         // The selected item is a thumb path. The source path is rebuilt the same
                         // way GetSelectedItemsList does it.
-                        string tmpsrcFiileName = new Uri(this.ImageList.SelectedItem.ToString()).LocalPath;
-                        string tmpthubFolderName = System.IO.Directory.GetParent(System.IO.Path.GetDirectoryName(tmpsrcFiileName)).ToString();
-                        string saveFileName = Path.GetFileNameWithoutExtension(tmpsrcFiileName);
-                        string srcFileName = Path.Combine(tmpthubFolderName, saveFileName);
+                        string tmpsrcFileName = new Uri(this.ImageList.SelectedItem.ToString()).LocalPath;
+                        string tmpsourceFolderName = System.IO.Directory.GetParent(System.IO.Path.GetDirectoryName(tmpsrcFileName)).ToString();
+                        string saveFileName = Path.GetFileNameWithoutExtension(tmpsrcFileName);
+                        string srcFileName = Path.Combine(tmpsourceFolderName, saveFileName);
 
                         if (dlg.FilterIndex == 1)
                         {
@@ -754,7 +754,7 @@ namespace PanelScanApp
         {
             // inital
             string tmpthumbFileName = null;
-            string tmpthubFolderName = null;
+            string tmpsourceFolderName = null;
             string tmpsourceFileName = null;
             string sourcefilepath = null;
 
@@ -765,10 +765,10 @@ namespace PanelScanApp
                     // Items hold thumb paths. thumbFilePath and srcFilePath are filled in the
                     // order of SelectedItems, so index i refers to the same image in both lists.
                     tmpthumbFileName = new Uri(thisItem.ToString()).LocalPath;
-                    tmpthubFolderName = System.IO.Directory.GetParent(System.IO.Path.GetDirectoryName(tmpthumbFileName)).ToString();
+                    tmpsourceFolderName = System.IO.Directory.GetParent(System.IO.Path.GetDirectoryName(tmpthumbFileName)).ToString();
 
                     tmpsourceFileName = Path.GetFileNameWithoutExtension(tmpthumbFileName);
-                    sourcefilepath = Path.Combine(tmpthubFolderName, tmpsourceFileName);
+                    sourcefilepath = Path.Combine(tmpsourceFolderName, tmpsourceFileName);
 
                     thumbFilePath.Add(tmpthumbFileName);
                     srcFilePath.Add(sourcefilepath);
@@ -1103,7 +1103,7 @@ namespace PanelScanApp
             ButtonEnable();
         }
 
-        private double GetSelectedFilesSizes(string srcFileFodler)
+        private double GetSelectedFilesSizes(string srcFileFolder)
         {
             double allFileSizes = 0;
 

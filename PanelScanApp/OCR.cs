@@ -118,7 +118,7 @@ namespace PanelScanApp
         /// bool result is not acted on, and exceptions are shown here rather than passed to the
         /// caller.
         /// </summary>
-        public void OCR_Excute(StringBuilder szSelectedFiles, StringBuilder strfileFullPath, StringBuilder strLang)
+        public void OCR_Execute(StringBuilder szSelectedFiles, StringBuilder strfileFullPath, StringBuilder strLang)
         {
             try
             {

@@ -37,7 +37,7 @@ namespace PanelScanApp
             Console.WriteLine("PDF Progress = " + (nStatus + 1) + "/" + nTotal);
         }
 
-        public void PDF_Excute(StringBuilder szSelectedFiles, StringBuilder szPDFPath)
+        public void PDF_Execute(StringBuilder szSelectedFiles, StringBuilder szPDFPath)
         {
             try
             {

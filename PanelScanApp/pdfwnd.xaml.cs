@@ -74,7 +74,7 @@ namespace PanelScanApp
             lblSavePath.Content = local.GetString("strSavePath");
             group_Recognition.Header = local.GetString("strRecognitionOptions");
             Check_IsOpenAfterScan.Content = local.GetString("strOpenDone");
-            Check_Researchable.Content = local.GetString("strSearchablePDF");
+            Check_Searchable.Content = local.GetString("strSearchablePDF");
             txtLanguage.Text = local.GetString("strLanguage");
             BtnDefault.Content = local.GetString("strDefault");
             BtnOK.Content = local.GetString("strOK");
@@ -133,7 +133,7 @@ namespace PanelScanApp
             Text_FilePath.Text = m_strPDFDefaultPath;
             Text_FileName.Text = "Untitled.pdf";
             Check_IsOpenAfterScan.IsChecked = true;
-            Check_Researchable.IsChecked = false;
+            Check_Searchable.IsChecked = false;
             Combo_Lang.IsEnabled = false;
         }
 
@@ -178,7 +178,7 @@ namespace PanelScanApp
             {
                 // When checked, recognition writes the output file. Otherwise MakePDF builds an
                 // image-only PDF.
-                if (Check_Researchable.IsChecked == true)
+                if (Check_Searchable.IsChecked == true)
                 {
                     strLang = Combo_Lang.Text;
 
@@ -188,14 +188,14 @@ namespace PanelScanApp
 
                     OCR ocr = new OCR();
 
-                    ocr.OCR_Excute(m_strSelectedFiles, strFilePath, new StringBuilder(strLang));
+                    ocr.OCR_Execute(m_strSelectedFiles, strFilePath, new StringBuilder(strLang));
                 }
                 else
                 {
                     PDF pdf = new PDF();
                     pdf.InitSettings();
 
-                    pdf.PDF_Excute(m_strSelectedFiles, strFilePath);
+                    pdf.PDF_Execute(m_strSelectedFiles, strFilePath);
                 }
 
                 // Opening is skipped when no file exists at the path, so nothing launches after a
@@ -230,7 +230,7 @@ namespace PanelScanApp
             Text_FilePath.Text = m_strPDFDefaultPath;
             Text_FileName.Text = "Untitled.pdf";
             Check_IsOpenAfterScan.IsChecked = true;
-            Check_Researchable.IsChecked = false;
+            Check_Searchable.IsChecked = false;
             Combo_Lang.IsEnabled = false;
         }
 
@@ -239,11 +239,11 @@ namespace PanelScanApp
         /// Checking loads the language list and then asks for English over the first entry that
         /// InitSettings selected.
         /// </summary>
-        private void Check_Researchable_Checked(object sender, RoutedEventArgs e)
+        private void Check_Searchable_Checked(object sender, RoutedEventArgs e)
         {
             Combo_Lang.IsEnabled = true;
 
-            Console.WriteLine("Check_Researchable_Checked {0}", Check_Researchable.IsChecked);
+            Console.WriteLine("Check_Searchable_Checked {0}", Check_Searchable.IsChecked);
 
             OCR ocr = new OCR();            
             if (ocr.InitSettings(ref Combo_Lang))
@@ -252,16 +252,16 @@ namespace PanelScanApp
             }
             else
             {
-                // Unchecking from inside this handler raises Check_Researchable_Unchecked.
-                Check_Researchable.IsChecked = false;
+                // Unchecking from inside this handler raises Check_Searchable_Unchecked.
+                Check_Searchable.IsChecked = false;
                 Combo_Lang.IsEnabled = false;
             }
         }
 
-        private void Check_Researchable_Unchecked(object sender, RoutedEventArgs e)
+        private void Check_Searchable_Unchecked(object sender, RoutedEventArgs e)
         {
             Combo_Lang.IsEnabled = false;
-            Console.WriteLine("Check_Researchable_Unchecked {0}", Check_Researchable.IsChecked);
+            Console.WriteLine("Check_Searchable_Unchecked {0}", Check_Searchable.IsChecked);
         }
     }
 }

@@ -72,14 +72,14 @@ namespace ImageFunctions
 
             // The extension is lower-cased, so ".JPG" and ".jpg" both select the JPEG encoder;
             // any extension with no encoder of its own is written as JPEG.
-            string strExtention = Path.GetExtension(filePath).ToLower();
-            if (strExtention == ".jpg")
+            string strExtension = Path.GetExtension(filePath).ToLower();
+            if (strExtension == ".jpg")
                 imageHandler.CurrentBitmap.Save(filePath, ImageFormat.Jpeg);
-            else if (strExtention == ".bmp")
+            else if (strExtension == ".bmp")
                 imageHandler.CurrentBitmap.Save(filePath, ImageFormat.Bmp);
-            else if (strExtention == ".tif")
+            else if (strExtension == ".tif")
                 imageHandler.CurrentBitmap.Save(filePath, ImageFormat.Tiff);
-            else if (strExtention == ".png")
+            else if (strExtension == ".png")
                 imageHandler.CurrentBitmap.Save(filePath, ImageFormat.Png);
             else
                 imageHandler.CurrentBitmap.Save(filePath, ImageFormat.Jpeg);

@@ -136,8 +136,7 @@ namespace WpfPanel3
               // display units, is returned.
               if (WpfPanel3.Prescan.previewUI is null)
               {
-                System.Windows.Rect rcCropArea0 = new System.Windows.Rect(0, 0, m_dbA4DisplayW, m_dbA4DisplayH);
-                return rcCropArea0;
+                return new System.Windows.Rect(0, 0, m_dbA4DisplayW, m_dbA4DisplayH);
               }
 
               System.Windows.Media.Imaging.BitmapImage bitmapImage = new System.Windows.Media.Imaging.BitmapImage();

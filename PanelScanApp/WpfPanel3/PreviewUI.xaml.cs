@@ -38,8 +38,7 @@ namespace WpfPanel3
 
         public Rect GetCropRegion()
         {
-            Rect rcCrop = m_rcCurrentCrop;
-            return rcCrop;
+            return m_rcCurrentCrop;
         }
 
         /// <summary>
@@ -48,8 +47,8 @@ namespace WpfPanel3
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            int nPreviewWindiwWidth = 466;
-            int nPreviewWindiwHeight = 615;
+            int nPreviewWindowWidth = 466;
+            int nPreviewWindowHeight = 615;
             int nPreviewImageLeft = 10;
             int nPreviewImageTop = 10;
             int nPreviewImageWidth = 425;
@@ -57,8 +56,8 @@ namespace WpfPanel3
 
             Left = Prescan.scanUI.Left + Prescan.scanUI.Width + 10;
             Top = Prescan.scanUI.Top;
-            this.Width = nPreviewWindiwWidth;
-            this.Height = nPreviewWindiwHeight;
+            this.Width = nPreviewWindowWidth;
+            this.Height = nPreviewWindowHeight;
 
             this.WindowStartupLocation = WindowStartupLocation.Manual;
             //preview image position and size

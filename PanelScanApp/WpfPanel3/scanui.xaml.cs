@@ -113,7 +113,7 @@ namespace WpfPanel3 {
         private ConcurrentQueue<string> cqTiffFilesList = null;
         private ConcurrentQueue<string> cqPDFFilesList = null;
         /// <summary>
-        /// The PDF source list passed to PDF_Excute, with each path followed by "|", for example
+        /// The PDF source list passed to PDF_Execute, with each path followed by "|", for example
         /// "a.jpg|b.jpg|". It is recreated for every PDF scan.
         /// </summary>
         private StringBuilder m_strPDFFiles;
@@ -1025,10 +1025,10 @@ namespace WpfPanel3 {
 
             //ResetButtonLabel Location
             int iResetButtonMarginLeft = 4;
-            int iResetButtonARYtop = 96;
+            int iResetButtonMarginTop = 96;
             int iResetButtonWidth = 80;
             int iResetButtonHeight = 24;
-            btnReset.Margin = new System.Windows.Thickness(iResetButtonMarginLeft, iResetButtonARYtop, 0, 0);
+            btnReset.Margin = new System.Windows.Thickness(iResetButtonMarginLeft, iResetButtonMarginTop, 0, 0);
             btnReset.Width = iResetButtonWidth;
             btnReset.Height = iResetButtonHeight;
 
@@ -1195,7 +1195,7 @@ namespace WpfPanel3 {
         private void ComboBox_ScanMode_SelectionChanged(object sender , SelectionChangedEventArgs e) {
             if (bWinLoadFinished != true) return;
             int nIndex;
-            int nPrevScanMod = 2;
+            int nPrevScanMode = 2;
 
             nIndex = ComboBox_ScanMode.SelectedIndex;
             if (m_nMtwmIni_SettingSection_ScanSource < 0)
@@ -1203,21 +1203,21 @@ namespace WpfPanel3 {
 
             if (m_nMtwmIni_SettingSection_ScanSource == 0) 
             {
-                // nPrevScanMod is worked out only while a preview exists. The contrast lock below
-                // follows nPrevScanMod, not nIndex.
+                // nPrevScanMode is worked out only while a preview exists. The contrast lock below
+                // follows nPrevScanMode, not nIndex.
                 if (Prescan.previewUI != null)
                 {
-                    if (nIndex == 0) nPrevScanMod = 2;  // 0:color , we set 2 (color)
-                    else if (nIndex == 1) nPrevScanMod = 1;  // 1:gray,  we set 1 (gray)
-                    else if (nIndex == 2) nPrevScanMod = 0;  // 2:lineart, we set 0 (lineart)
+                    if (nIndex == 0) nPrevScanMode = 2;  // 0:color , we set 2 (color)
+                    else if (nIndex == 1) nPrevScanMode = 1;  // 1:gray,  we set 1 (gray)
+                    else if (nIndex == 2) nPrevScanMode = 0;  // 2:lineart, we set 0 (lineart)
                     else 
                     {
                         nIndex = 0;
-                        nPrevScanMod = 2;
+                        nPrevScanMode = 2;
                     }
                 }
 
-                if (nPrevScanMod == 0)  // lineart
+                if (nPrevScanMode == 0)  // lineart
                 {
                     Slider_Contrast.IsEnabled = false;
                     Slider_Contrast.Foreground = System.Windows.Media.Brushes.LightGray;;
@@ -1231,13 +1231,13 @@ namespace WpfPanel3 {
             {
                 if (Prescan.previewUI != null)
                 {
-                    if (nIndex == 0) nPrevScanMod = 2;  // 0:color , we set 2 (color)
-                    else if (nIndex == 1) nPrevScanMod = 1;  // 1:gray,  we set 1 (gray)
-                    else if (nIndex == 2) nPrevScanMod = 0;  // 2:lineart, we set 0 (lineart)
+                    if (nIndex == 0) nPrevScanMode = 2;  // 0:color , we set 2 (color)
+                    else if (nIndex == 1) nPrevScanMode = 1;  // 1:gray,  we set 1 (gray)
+                    else if (nIndex == 2) nPrevScanMode = 0;  // 2:lineart, we set 0 (lineart)
                     else
                     {
                         nIndex = 0;
-                        nPrevScanMod = 2;
+                        nPrevScanMode = 2;
                     }
                 }
             }
@@ -1260,7 +1260,7 @@ namespace WpfPanel3 {
             // change, so the new preview image is shown unadjusted.
             if (Prescan.previewUI != null)
             {
-                Prescan.previewUI.DisplayPreviewImageByScanMode(nPrevScanMod);
+                Prescan.previewUI.DisplayPreviewImageByScanMode(nPrevScanMode);
                 if (Slider_Brightness.Value != 0 || Slider_Contrast.Value != 0)
                 {
                     Slider_Brightness.Value = 0;
@@ -1874,9 +1874,9 @@ namespace WpfPanel3 {
             Slider_Contrast.Value = 0;
             if (Prescan.scanningDlg == null)
             {
-                ScanningDlg sSacnning = new ScanningDlg();
-                sSacnning.Show();
-                Prescan.scanningDlg = sSacnning;
+                ScanningDlg scanningDlg = new ScanningDlg();
+                scanningDlg.Show();
+                Prescan.scanningDlg = scanningDlg;
             }
             else {
                 Prescan.scanningDlg.Activate();
@@ -1910,9 +1910,9 @@ namespace WpfPanel3 {
 
             if (Prescan.scanningDlg == null)
             {
-                ScanningDlg sSacnning = new ScanningDlg();
-                sSacnning.Show();
-                Prescan.scanningDlg = sSacnning;
+                ScanningDlg scanningDlg = new ScanningDlg();
+                scanningDlg.Show();
+                Prescan.scanningDlg = scanningDlg;
             }
             else
             {
@@ -2425,7 +2425,7 @@ namespace WpfPanel3 {
                 {
                     System.Diagnostics.Debug.WriteLine("PDF file is : " + strSaveFile.ToString());
                     PDF objPDF = new PDF();
-                    objPDF.PDF_Excute(m_strPDFFiles, strSaveFile);
+                    objPDF.PDF_Execute(m_strPDFFiles, strSaveFile);
 
                     //File Delete list files
                     System.Diagnostics.Debug.WriteLine("File Delete PDF source files");
@@ -2669,12 +2669,12 @@ namespace WpfPanel3 {
         /// Reads the bytes into memory first, so the file on disk is not held open by GDI+ the way
         /// Image.FromFile holds it. This allows the later deletes and overwrites.
         /// </summary>
-        private System.Drawing.Image LoadImageFromFile(string srcFiileName)
+        private System.Drawing.Image LoadImageFromFile(string srcFileName)
         {
-            if( File.Exists(srcFiileName) == false )
+            if( File.Exists(srcFileName) == false )
                 return null;
 
-            MemoryStream srcFileStream = new MemoryStream(File.ReadAllBytes(srcFiileName));
+            MemoryStream srcFileStream = new MemoryStream(File.ReadAllBytes(srcFileName));
             System.Drawing.Image streamImage = System.Drawing.Image.FromStream(srcFileStream);
             // The copy no longer reads from the stream, so both can be disposed here.
             System.Drawing.Image srcImage = new System.Drawing.Bitmap(streamImage);
@@ -2685,16 +2685,16 @@ namespace WpfPanel3 {
         }
 
         // #129099 Display thumbnail image error.
-        private void CreateThumbnailImage(string srcFiileName , string thumbFileName) {
+        private void CreateThumbnailImage(string srcFileName , string thumbFileName) {
             System.Drawing.Image srcImg = null;
             try
             {
             Debug.WriteLine("CreateThumbnailImage -------" + thumbFileName);
                 
             if (mSpiScanObj.IsConvertGray2OneBit())
-                srcImg = System.Drawing.Image.FromFile(srcFiileName);
+                srcImg = System.Drawing.Image.FromFile(srcFileName);
             else
-                srcImg = LoadImageFromFile(srcFiileName);
+                srcImg = LoadImageFromFile(srcFileName);
             
             if (srcImg == null)
                 {

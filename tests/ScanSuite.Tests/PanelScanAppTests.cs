@@ -53,7 +53,7 @@ namespace ScanSuite.Tests
         }
 
         [Fact]
-        public void PDF_Excute_makes_a_PDF_with_a_page_for_each_image()
+        public void PDF_Execute_makes_a_PDF_with_a_page_for_each_image()
         {
             using (Scratch scratch = new Scratch())
             {
@@ -61,7 +61,7 @@ namespace ScanSuite.Tests
                 string b = scratch.TwoTone(Path.Combine(scratch.Root, "b.bmp"), 0, 255, ImageFormat.Bmp);
                 string pdf = Path.Combine(scratch.Root, "out.pdf");
 
-                new PDF().PDF_Excute(new StringBuilder(a + "|" + b + "|"), new StringBuilder(pdf));
+                new PDF().PDF_Execute(new StringBuilder(a + "|" + b + "|"), new StringBuilder(pdf));
 
                 string text = File.ReadAllText(pdf, Encoding.ASCII);
                 Assert.StartsWith("%PDF-", text);
@@ -71,14 +71,14 @@ namespace ScanSuite.Tests
         }
 
         [Fact]
-        public void OCR_Excute_writes_the_output_file_in_the_language_given()
+        public void OCR_Execute_writes_the_output_file_in_the_language_given()
         {
             using (Scratch scratch = new Scratch())
             {
                 string a = scratch.TwoTone(Path.Combine(scratch.Root, "a.jpg"), 0, 255, ImageFormat.Jpeg);
                 string rtf = Path.Combine(scratch.Root, "out.rtf");
 
-                new OCR().OCR_Excute(new StringBuilder(a + "|" + a + "|"), new StringBuilder(rtf), new StringBuilder("German"));
+                new OCR().OCR_Execute(new StringBuilder(a + "|" + a + "|"), new StringBuilder(rtf), new StringBuilder("German"));
 
                 string text = File.ReadAllText(rtf);
                 Assert.StartsWith("{\\rtf1", text);
