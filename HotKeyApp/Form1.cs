@@ -38,7 +38,7 @@ namespace HotKeyApp
         /// <summary>
         /// Processed pages waiting to be combined into a PDF or RTF.
         /// </summary>
-        private string m_strTempPath_1 = String.Empty;
+        private string m_strProcessedTempPath = String.Empty;
         private bool m_bAutoCrop = false;
         private bool m_bBlankPageRemoval = false;
         private bool m_bDeskew = false;
@@ -57,7 +57,7 @@ namespace HotKeyApp
         /// acted on.
         /// </summary>
         private bool m_bIsFirstCheckDevice = true;
-        private bool m_bIsFisrtActive = true;
+        private bool m_bIsFirstActive = true;
         private bool m_bIsScannerReady = false;
         private string m_strUITitle = String.Empty;
         private Thread imgProcessThread = null;
@@ -94,7 +94,7 @@ namespace HotKeyApp
             int y = Screen.PrimaryScreen.WorkingArea.Size.Height - this.Height;
             this.SetDesktopLocation(x, y);
             this.m_bIsFirstCheckDevice = true;
-            this.m_bIsFisrtActive = true;
+            this.m_bIsFirstActive = true;
             // Culture and rm are set here, before Load, because LoadSettings fetches labels from
             // rm.
             LoadLanguage();
@@ -137,11 +137,11 @@ namespace HotKeyApp
             if (!Directory.Exists(m_strTempPath))
                 Directory.CreateDirectory(m_strTempPath);
 
-            m_strTempPath_1 = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\ADFHKtemp1\\";
-            if (!Directory.Exists(m_strTempPath_1))
-                Directory.CreateDirectory(m_strTempPath_1);
+            m_strProcessedTempPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\ADFHKtemp1\\";
+            if (!Directory.Exists(m_strProcessedTempPath))
+                Directory.CreateDirectory(m_strProcessedTempPath);
 
-            IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "HotKeySetting.ini"));
+            IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HotKeySetting.ini"));
             string strSource = "Flatbed";
             string strMode = "Color";
             string strSize = "A4";
@@ -264,10 +264,10 @@ namespace HotKeyApp
                 // Languages.ini overrides the OS culture. "sc" and "tc" map to zh-CN and zh-TW,
                 // and unrecognised codes fall back to en-US. Both culture and UI culture are set
                 // so formatting and resources agree.
-                if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "Languages.ini")))
+                if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages.ini")))
                 {
                     StringBuilder languageBuilder = new StringBuilder(255);
-                    GetPrivateProfileString("Settings", "Lang", "en", languageBuilder, 255, Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "Languages.ini"));
+                    GetPrivateProfileString("Settings", "Lang", "en", languageBuilder, 255, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages.ini"));
                     string lang = languageBuilder.ToString();
                     if (lang == String.Empty)
                         lang = "en";
@@ -480,13 +480,13 @@ namespace HotKeyApp
             {
                 notifyIcon1.Icon = icon_NotFound;
                 m_bIsFirstCheckDevice = true;
-                if (m_bIsScannerReady || m_bIsFisrtActive)
+                if (m_bIsScannerReady || m_bIsFirstActive)
                 {
                     notifyIcon1.BalloonTipText = rm.GetString("strScannerNotReady");
                     notifyIcon1.ShowBalloonTip(3000);
                 }
                 m_bIsScannerReady = false;
-                m_bIsFisrtActive = false;
+                m_bIsFirstActive = false;
             }
             else if (keyStatus == 0xF0)
             {
@@ -499,13 +499,13 @@ namespace HotKeyApp
                 // Any other status counts as ready. The balloon marks only the change from not
                 // ready or the first tick.
                 notifyIcon1.Icon = icon_Ready;
-                if (!m_bIsScannerReady || m_bIsFisrtActive)
+                if (!m_bIsScannerReady || m_bIsFirstActive)
                 {
                     notifyIcon1.BalloonTipText = rm.GetString("strScannerReady");
                     notifyIcon1.ShowBalloonTip(3000);
                 }
                 m_bIsScannerReady = true;
-                m_bIsFisrtActive = false;
+                m_bIsFirstActive = false;
 
                 // Do button scan when m_bImgProcess is false
                 if (!m_bImgProcess && !m_bIsFirstCheckDevice)
@@ -906,7 +906,7 @@ namespace HotKeyApp
                 // any other value means OCR with OCR_Lang, which defaults to English.
                 if (m_strScanType == "PDF")
                 {
-                    IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "HotKeySetting.ini"));
+                    IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HotKeySetting.ini"));
                     strSavePath = ini.IniReadValue("PDFSettings", "SavePath");
                     if (strSavePath == String.Empty)
                         strSavePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
@@ -918,11 +918,11 @@ namespace HotKeyApp
                         strOCR_Lang = "English";
                     if (m_bAutoCrop || m_bBlankPageRemoval || m_bDeskew || m_bIsBMP || m_bIsLineart)
                     {
-                        ImageProcessing(m_strTempPath, m_strTempPath_1);
+                        ImageProcessing(m_strTempPath, m_strProcessedTempPath);
                         if (strOCR_State == "0")
-                            ImagesCombinePDF(m_strTempPath_1, strSavePath);
+                            ImagesCombinePDF(m_strProcessedTempPath, strSavePath);
                         else
-                            ImageOCRPDF(m_strTempPath_1, strSavePath, strOCR_Lang, m_strScanType);
+                            ImageOCRPDF(m_strProcessedTempPath, strSavePath, strOCR_Lang, m_strScanType);
                     }
                     else
                     {
@@ -936,7 +936,7 @@ namespace HotKeyApp
                 {
 					// Word output always goes through OCR, and the default language here is
 					// Chinese Simplified.
-					IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "HotKeySetting.ini"));
+					IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HotKeySetting.ini"));
 					strSavePath = ini.IniReadValue("WordSettings", "SavePath");
 					if (strSavePath == String.Empty)
 						strSavePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
@@ -945,8 +945,8 @@ namespace HotKeyApp
                         strOCR_Lang = "Chinese Simplified";
                     if (m_bAutoCrop || m_bBlankPageRemoval || m_bDeskew || m_bIsBMP || m_bIsLineart)
                     {
-                        ImageProcessing(m_strTempPath, m_strTempPath_1);
-                        ImageOCRPDF(m_strTempPath_1, strSavePath, strOCR_Lang, m_strScanType);
+                        ImageProcessing(m_strTempPath, m_strProcessedTempPath);
+                        ImageOCRPDF(m_strProcessedTempPath, strSavePath, strOCR_Lang, m_strScanType);
                     }
                     else
                     {
@@ -959,7 +959,7 @@ namespace HotKeyApp
                     // combine step. When no processing was needed, the scan was sent to that
                     // folder directly (see NormalScan). The folder is opened in Explorer either
                     // way.
-                    IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "HotKeySetting.ini"));
+                    IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HotKeySetting.ini"));
                     strSavePath = ini.IniReadValue("ScanSettings", "SavePath") + "\\";
                     if (strSavePath == String.Empty)
                     {
@@ -1681,7 +1681,7 @@ namespace HotKeyApp
             m_bIsLineart = false;
             m_bIsAutoCropOnFlatbed = false;
             m_bIsPNG = false;
-            IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "HotKeySetting.ini"));
+            IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HotKeySetting.ini"));
             string strDesPath = ini.IniReadValue("ScanSettings", "SavePath") + "\\";
             if (strDesPath == String.Empty)
             {
@@ -1797,7 +1797,7 @@ namespace HotKeyApp
             m_bIsAutoCropOnFlatbed = false;
             m_bIsPNG = false;
 
-            IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "HotKeySetting.ini"));
+            IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HotKeySetting.ini"));
             string strDesPath = ini.IniReadValue("PDFSettings", "SavePath");
             if (strDesPath == String.Empty)
             {
@@ -1900,7 +1900,7 @@ namespace HotKeyApp
                 m_bIsAutoCropOnFlatbed = false;
                 m_bIsPNG = false;
 
-                IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "HotKeySetting.ini"));
+                IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HotKeySetting.ini"));
                 string strDesPath = ini.IniReadValue("WordSettings", "SavePath");
                 if (strDesPath == String.Empty)
                 {
@@ -1985,7 +1985,7 @@ namespace HotKeyApp
             try
             {
                 string destProgram = String.Empty;
-                IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "HotKeySetting.ini"));
+                IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HotKeySetting.ini"));
                 // An empty or invalid Path makes Process.Start throw. The error is shown here and
                 // does not escape the timer tick.
                 destProgram = ini.IniReadValue("PanelSettings", "Path");
@@ -2083,10 +2083,10 @@ namespace HotKeyApp
                     file.Delete();
                 }
 
-                if (!Directory.Exists(m_strTempPath_1))
+                if (!Directory.Exists(m_strProcessedTempPath))
                     return;
 
-                dir = new DirectoryInfo(m_strTempPath_1);
+                dir = new DirectoryInfo(m_strProcessedTempPath);
                 files = dir.GetFiles("*.*");
                 foreach (FileInfo file in files)
                 {

@@ -39,7 +39,7 @@ namespace HotKeyApp
             // This uses the same face and size as the designer fonts, so the owner-drawn scan size
             // items match the other controls.
             g_myFont = new System.Drawing.Font("Arimo", 9, System.Drawing.FontStyle.Regular);
-            string DllPath = AppDomain.CurrentDomain.BaseDirectory.ToString();
+            string DllPath = AppDomain.CurrentDomain.BaseDirectory;
             DllPath = Path.Combine(DllPath, "HotKeySetting.ini");
             // The settings file lives next to the executable and is shared with the rest of the
             // program through the ScannerSettings section and the one edited here.

@@ -17,7 +17,7 @@ namespace HotKeyApp
             string strUITitle;
             // The instance name is UITitle from HotKeySetting.ini beside the executable, plus "
             // HotKeyApp".
-            IniFile iniHotKeyApp = new IniFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "HotKeySetting.ini"));
+            IniFile iniHotKeyApp = new IniFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HotKeySetting.ini"));
             strUITitle = iniHotKeyApp.IniReadValue("ScannerSettings", "UITitle") + " HotKeyApp";
             Singleton = new SingleInstanceUtilities.SingleInstance(strUITitle);
             Singleton.RunFirstInstance(delegate { SingleInstanceMain(args); });
@@ -43,7 +43,7 @@ namespace HotKeyApp
         {
             Boolean createdNew;
             String strUITitle;
-            IniFile iniHotKeyApp = new IniFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "HotKeySetting.ini"));
+            IniFile iniHotKeyApp = new IniFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HotKeySetting.ini"));
             strUITitle = iniHotKeyApp.IniReadValue("ScannerSettings", "UITitle") + " HotKeyApp";
             Debug.WriteLine("UI Title = " + strUITitle);
             // Asks for ownership at creation. If another process already holds the name,

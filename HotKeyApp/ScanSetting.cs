@@ -75,8 +75,8 @@ namespace HotKeyApp
             /* Create font */
             g_myFont = new Font("Arimo", 9f, FontStyle.Regular);
 
-            /* Inilize IniFile */
-            String iniPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(),
+            /* Initialize IniFile */
+            String iniPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
                 "HotKeySetting.ini");
 
             // Every index read below is used as a combo box index as it stands. A stored value
@@ -160,7 +160,7 @@ namespace HotKeyApp
             // keep multi-page TIFF.
             comboBox_fileFormat.SelectedIndex = intTemp;
 
-            /* Inittial Saved Path */
+            /* Initial Saved Path */
             TempPath = ini.IniReadValue("ScanSettings", "SavePath");
             // An empty path falls back to the user's Documents folder, and that folder is saved at
             // once so the file is never left without a path.
@@ -199,7 +199,7 @@ namespace HotKeyApp
 
         }
 
-        /* Transfert language string */
+        /* Transfer language string */
         private void LoadLanguage()
         {
             // The thread culture must be set before rm is created, because GetString uses

@@ -87,12 +87,12 @@ namespace WpfPanel3
         /// <summary>
         /// Set Parameters for ADF before scan.
         /// </summary>
-        /// <param name="strSaveParh">Save path (Unicode).</param>  
+        /// <param name="strSavePath">Save path (Unicode).</param>  
         /// /// <param name="strSaveFilename">Save filename(Unicode). </param>
         /// <param name="param">Parameter</param>   
         /// <returns>1：Parameter Setting Successful；0：Failed to set parameters；</returns>
         [DllImport("ADFSpi.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
-        public static extern int ADF_SetParameters(String strSaveParh,String strSaveFilename, ADF_SETPARAMETERS param);
+        public static extern int ADF_SetParameters(String strSavePath,String strSaveFilename, ADF_SETPARAMETERS param);
 
         /// <summary>
         /// Start executing an scanning.
@@ -430,7 +430,7 @@ namespace WpfPanel3
             try
             {
                 string strPath;
-                strPath = AppDomain.CurrentDomain.BaseDirectory.ToString();
+                strPath = AppDomain.CurrentDomain.BaseDirectory;
                 // The settings file is read from the application's base directory, not the working
                 // directory.
                 ini = new IniFile(Path.Combine(strPath, "HotKeySetting.ini"));

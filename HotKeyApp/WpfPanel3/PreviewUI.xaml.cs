@@ -37,8 +37,7 @@ namespace WpfPanel3
         /// </summary>
         public Rect GetCropRegion()
         {
-            Rect r = m_rcCurrentCrop;
-            return r;
+            return m_rcCurrentCrop;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -194,8 +193,7 @@ namespace WpfPanel3
                 // An alpha of 110 out of 255 is about 43% opaque black. Every new adorner needs
                 // this, so it runs after each creation.
                 c.A = 110;
-                SolidColorBrush sldBkurd = new SolidColorBrush(c);
-                _clp.Fill = sldBkurd;
+                _clp.Fill = new SolidColorBrush(c);
             }
         }
 

@@ -150,12 +150,12 @@ namespace WpfPanel3
             {
                 // Languages.ini is looked for beside the executable, not in the app path passed to
                 // the constructor.
-                if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "Languages.ini")))//如果语言文件存在就采用相应的语言
+                if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages.ini")))//如果语言文件存在就采用相应的语言
                 {
                     // Values longer than 254 characters are cut off by GetPrivateProfileString.
                     StringBuilder temp = new StringBuilder(255);
                     GetPrivateProfileString("Settings", "Lang", "en",
-                        temp, 255, Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "Languages.ini"));
+                        temp, 255, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages.ini"));
                     string lang = temp.ToString();
                     // An empty Lang value falls back to English. The codes "sc" and "tc" below
                     // stand for zh-CN and zh-TW, and any unknown code also falls back to en-US.
@@ -333,22 +333,22 @@ namespace WpfPanel3
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            int get_sucessflag;
+            int get_successflag;
             StringBuilder strRetVal = new StringBuilder(255);
 
             // m_strMtwmIni still points at the installed Mtwm.ini here. The UI title read from it
             // names the per-user folder, so these CaseInfo and DS reads must come before the
             // switch to the local copy. The section names found here are also used for every later
             // read and write of the local copy.
-            get_sucessflag = GetPrivateProfileString("CaseInfo", "SettingSectionName", "", strRetVal, 255, m_strMtwmIni);
+            get_successflag = GetPrivateProfileString("CaseInfo", "SettingSectionName", "", strRetVal, 255, m_strMtwmIni);
             m_strMtwmIni_SettingSectionName = strRetVal.ToString();
 
-            get_sucessflag = GetPrivateProfileString("CaseInfo", "DSSectionName", "", strRetVal, 255, m_strMtwmIni);
+            get_successflag = GetPrivateProfileString("CaseInfo", "DSSectionName", "", strRetVal, 255, m_strMtwmIni);
             m_strMtwmIni_DSSectionName = strRetVal.ToString();
 
-            get_sucessflag = GetPrivateProfileString(m_strMtwmIni_DSSectionName, "Language", "", strRetVal, 255, m_strMtwmIni);
+            get_successflag = GetPrivateProfileString(m_strMtwmIni_DSSectionName, "Language", "", strRetVal, 255, m_strMtwmIni);
             m_strScanUILanguage = strRetVal.ToString();
-            get_sucessflag = GetPrivateProfileString(m_strMtwmIni_DSSectionName, "UITitle", "", strRetVal, 255, m_strMtwmIni);
+            get_successflag = GetPrivateProfileString(m_strMtwmIni_DSSectionName, "UITitle", "", strRetVal, 255, m_strMtwmIni);
             m_strScanUITitle = strRetVal.ToString();
             this.Title = m_strScanUITitle;
 
@@ -412,14 +412,14 @@ namespace WpfPanel3
         
         private void ReadMtwmIni_DSSectionNameItem()
         {
-            int get_sucessflag;
+            int get_successflag;
             int i;
             int nSpacePosition;
             StringBuilder strRetVal = new StringBuilder(255);
 
             m_nMtwmIni_SupportModeCount = GetPrivateProfileInt(m_strMtwmIni_DSSectionName, "SupportModeCount", 0, m_strMtwmIni);
 
-            get_sucessflag = GetPrivateProfileString(m_strMtwmIni_DSSectionName, "SupportMode", "", strRetVal, 255, m_strMtwmIni);
+            get_successflag = GetPrivateProfileString(m_strMtwmIni_DSSectionName, "SupportMode", "", strRetVal, 255, m_strMtwmIni);
             m_strMtwmIni_SupportMode = strRetVal.ToString();
             m_strScanUI_ScanMode = new string[m_nMtwmIni_SupportModeCount];
             //to split
@@ -445,7 +445,7 @@ namespace WpfPanel3
             }
 
             m_nMtwmIni_SupportSourceCount = GetPrivateProfileInt(m_strMtwmIni_DSSectionName, "SupportSourceCount", 0, m_strMtwmIni);
-            get_sucessflag = GetPrivateProfileString(m_strMtwmIni_DSSectionName, "SupportSource", "", strRetVal, 255, m_strMtwmIni);
+            get_successflag = GetPrivateProfileString(m_strMtwmIni_DSSectionName, "SupportSource", "", strRetVal, 255, m_strMtwmIni);
             m_strMtwmIni_SupportSource = strRetVal.ToString();
             m_strScanUI_ScanSource = new string[m_nMtwmIni_SupportSourceCount];
             //to split
@@ -469,7 +469,7 @@ namespace WpfPanel3
             }
 
             m_nMtwmIni_SupportSizeCount = GetPrivateProfileInt("SupportSize", "Count", 0, m_strMtwmIni);
-            get_sucessflag = GetPrivateProfileString("SupportSize", "PaperName", "", strRetVal, 255, m_strMtwmIni);
+            get_successflag = GetPrivateProfileString("SupportSize", "PaperName", "", strRetVal, 255, m_strMtwmIni);
             m_strMtwmIni_SupportSize = strRetVal.ToString();
             m_strScanUI_ScanSize = new string[m_nMtwmIni_SupportSizeCount];
             //to split
@@ -492,7 +492,7 @@ namespace WpfPanel3
             }
 
             m_nMtwmIni_SupportResolutionCount = GetPrivateProfileInt(m_strMtwmIni_DSSectionName, "SupportResCount", 0, m_strMtwmIni);
-            get_sucessflag = GetPrivateProfileString(m_strMtwmIni_DSSectionName, "SupportRes", "", strRetVal, 255, m_strMtwmIni);
+            get_successflag = GetPrivateProfileString(m_strMtwmIni_DSSectionName, "SupportRes", "", strRetVal, 255, m_strMtwmIni);
             m_strMtwmIni_SupportResolution = strRetVal.ToString();
             m_strScanUI_ScanResolution = new string[m_nMtwmIni_SupportResolutionCount];
             //to split
@@ -515,13 +515,13 @@ namespace WpfPanel3
             m_nMtwmIni_PreScanWidth = GetPrivateProfileInt(m_strMtwmIni_DSSectionName, "PreScanWidth", 0, m_strMtwmIni);
             m_nMtwmIni_PreScanHeight = GetPrivateProfileInt(m_strMtwmIni_DSSectionName, "PreScanHeight", 0, m_strMtwmIni);
 
-            get_sucessflag = GetPrivateProfileString(m_strMtwmIni_DSSectionName, "PreScanFile", "", strRetVal, 255, m_strMtwmIni);
+            get_successflag = GetPrivateProfileString(m_strMtwmIni_DSSectionName, "PreScanFile", "", strRetVal, 255, m_strMtwmIni);
             m_strMtwmIni_PreScanFile = strRetVal.ToString();
         }
 
         private void ReadMtwmIni_AutoCropNameItem()
         {
-            int get_sucessflag;
+            int get_successflag;
             StringBuilder strRetVal = new StringBuilder(255);
 
             // The cast keeps only the low byte, so an INI value over 255 wraps: 256 becomes 0 and
@@ -530,14 +530,14 @@ namespace WpfPanel3
             m_nBgG = (byte)(GetPrivateProfileInt("AutoCrop", "BgG", 0, m_strMtwmIni));
             m_nBgB = (byte)(GetPrivateProfileInt("AutoCrop", "BgB", 0, m_strMtwmIni));
 
-            get_sucessflag = GetPrivateProfileString("AutoCrop", "ColorThreshold", "", strRetVal, 255, m_strMtwmIni);
+            get_successflag = GetPrivateProfileString("AutoCrop", "ColorThreshold", "", strRetVal, 255, m_strMtwmIni);
             string strTemp = strRetVal.ToString();
             // LoadLanguage has already set CurrentCulture, and cultures such as de-DE or fr-FR
             // read "0.5" with a comma as the decimal mark. Invariant parsing keeps the INI format
             // independent of the UI language. A missing or empty key yields "", which float.Parse
             // rejects with a FormatException that leaves Window_Loaded.
             m_fColorThreshold = float.Parse(strTemp, CultureInfo.InvariantCulture);
-            get_sucessflag = GetPrivateProfileString("AutoCrop", "GrayThreshold", "", strRetVal, 255, m_strMtwmIni);
+            get_successflag = GetPrivateProfileString("AutoCrop", "GrayThreshold", "", strRetVal, 255, m_strMtwmIni);
             string strTemp2 = strRetVal.ToString();
             m_fGrayThreshold = float.Parse(strTemp2, CultureInfo.InvariantCulture);
         }
@@ -976,7 +976,7 @@ namespace WpfPanel3
         #endregion
 
 
-        #region setup scaneer source modified
+        #region setup scanner source modified
         private void SetupScanSourceModified()
         {
             // Clearing the items raises ComboBox_ScanMode_SelectionChanged with SelectedIndex -1,
@@ -1232,7 +1232,7 @@ namespace WpfPanel3
         }
         #endregion
 
-        #region ADFAPI linke to DLL
+        #region ADFAPI link to DLL
         [DllImport("ADFSpi.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
         public static extern int ADF_Open();
 

@@ -106,7 +106,7 @@ namespace WpfPanel3
         /// Both strings are passed as UTF-16.
         /// </summary>
         [DllImport("ADFSpi.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode )]
-        public static extern int ADF_SetParameters(string strSaveParh, string strSaveFilename, ADF_SETPARAMETERS param);
+        public static extern int ADF_SetParameters(string strSavePath, string strSaveFilename, ADF_SETPARAMETERS param);
 
         [DllImport("ADFSpi.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Auto)]
         public static extern int ADF_StartScan(PFSCANNINGCALLBACK pfScanningCallback);
