@@ -30,7 +30,7 @@ namespace PanelScanApp
         {
             int ret = 0;
             StringBuilder sb = new StringBuilder(255);
-            string strAppPath = AppDomain.CurrentDomain.BaseDirectory.ToString();
+            string strAppPath = AppDomain.CurrentDomain.BaseDirectory;
             string strMtwmIni = strAppPath + "languages.ini";
 
             // A missing file or key returns the empty default, which matches no code and so falls

@@ -200,7 +200,7 @@ namespace PanelScanApp
             Int32 intRet;
             StringBuilder strProfileValue = new StringBuilder(255);
 
-            string appPath = System.AppDomain.CurrentDomain.BaseDirectory.ToString();
+            string appPath = System.AppDomain.CurrentDomain.BaseDirectory;
             string strMtwmIni = appPath + @"Mtwm.ini";
             string strScanDefaultPath = string.Empty;
 
@@ -1063,7 +1063,7 @@ namespace PanelScanApp
                 Int32 intRet;
                 StringBuilder strProfileValue = new StringBuilder(255);
 
-                string appPath = System.AppDomain.CurrentDomain.BaseDirectory.ToString();
+                string appPath = System.AppDomain.CurrentDomain.BaseDirectory;
                 string strMtwmIni = appPath + @"Mtwm.ini";
                 string strMtwmIni_DSSectionName = string.Empty;
 
@@ -1177,7 +1177,7 @@ namespace PanelScanApp
         
         private void BtnScan_Click(object sender, RoutedEventArgs e)   // show : sequence 7
         {
-            string srcPath = System.AppDomain.CurrentDomain.BaseDirectory.ToString();
+            string srcPath = System.AppDomain.CurrentDomain.BaseDirectory;
             string scanFilePath = this.srcFolderName;
             
             ButtonDisableAll();

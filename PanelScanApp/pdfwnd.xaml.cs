@@ -97,7 +97,7 @@ namespace PanelScanApp
 
             m_strLocalAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
-            string strAppPath = AppDomain.CurrentDomain.BaseDirectory.ToString();
+            string strAppPath = AppDomain.CurrentDomain.BaseDirectory;
             m_strMtwmIni = strAppPath + "mtwm.ini";
 
             ret = GetPrivateProfileString("CaseInfo", "DSSectionName", "", sb, 255, m_strMtwmIni);

@@ -2770,7 +2770,7 @@ namespace WpfPanel3 {
             m_strSavePath = strPath + "\\";
             long lRet;
 
-            string baseDir = System.AppDomain.CurrentDomain.BaseDirectory.ToString();
+            string baseDir = System.AppDomain.CurrentDomain.BaseDirectory;
             string strAppPathTwo = baseDir + "Mtwm.ini";
 
             m_strSavePath = m_strSavePath.Replace("\\\\" , "\\");
