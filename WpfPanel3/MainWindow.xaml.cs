@@ -153,7 +153,7 @@ namespace WpfPanel3
 
                 bWinLoadFinished = false;
                 //allows us to set application path
-                String strTemp = AppDomain.CurrentDomain.BaseDirectory.ToString();
+                String strTemp = AppDomain.CurrentDomain.BaseDirectory;
                 m_strAppPath = strTemp;
                 // Both the save and temp folders start every launch without files; only files are
                 // deleted, and subfolders remain.
