@@ -1121,7 +1121,7 @@ namespace HotKeyApp
                             {
                                 // Scan mode 1, gray in GetScanModeString, gets a grayscale copy
                                 // here. Colour output stays as returned.
-                                outputData = imgProc.MakeGrayscale3(outputData);
+                                outputData = imgProc.MakeGrayscale(outputData);
                                 outputData.SetResolution((float)m_nScanResolution, (float)m_nScanResolution);
                             }
 
@@ -1218,8 +1218,8 @@ namespace HotKeyApp
                                 cutPos = 5;
                             else
                                 cutPos = 100;
-                            outputData = imgProc.CaculateCropPosColorWithFilter(outputData, cutPos, ref topmost, ref bottommost, ref leftmost, ref rightmost);
-                            Debug.WriteLine("CaculateCropPosColorWithFilter topmost = " + topmost +
+                            outputData = imgProc.CalculateCropPosColorWithFilter(outputData, cutPos, ref topmost, ref bottommost, ref leftmost, ref rightmost);
+                            Debug.WriteLine("CalculateCropPosColorWithFilter topmost = " + topmost +
                                 ", bottommost = " + bottommost + ", leftmost = " + leftmost + ", rightmost = " + rightmost);
 
                             //! Don't do crop if smaller than minimum scan area

@@ -357,7 +357,7 @@ namespace PanelScanApp
         /// <summary>
         /// A gray copy (each channel set to the pixel's luminance), 24 bits per pixel.
         /// </summary>
-        public Bitmap MakeGrayscale3(Bitmap original)
+        public Bitmap MakeGrayscale(Bitmap original)
         {
             byte[] argb = ReadArgb(original);
             for (int i = 0; i < argb.Length; i += 4)
@@ -377,7 +377,7 @@ namespace PanelScanApp
 
         public Bitmap CreateSmallImageForDeskew6(Bitmap image)
         {
-            return MakeGrayscale3(CreateSmallImage(image));
+            return MakeGrayscale(CreateSmallImage(image));
         }
 
         /// <summary>
@@ -433,7 +433,7 @@ namespace PanelScanApp
         {
             double[,] sobelX = { { -1, 0, 1 }, { -2, 0, 2 }, { -1, 0, 1 } };
             double[,] sobelY = { { 1, 2, 1 }, { 0, 0, 0 }, { -1, -2, -1 } };
-            return Convolve(bGrayscale ? MakeGrayscale3(image) : image, sobelX, sobelY, 1.0, 0);
+            return Convolve(bGrayscale ? MakeGrayscale(image) : image, sobelX, sobelY, 1.0, 0);
         }
 
         /// <summary>
@@ -501,7 +501,7 @@ namespace PanelScanApp
         /// Sobel spread an edge outwards (a side at the image border stays); with none, the whole
         /// image, which the callers take as nothing to crop.
         /// </summary>
-        public Bitmap CaculateCropPosColorWithFilter(Bitmap image, int nMargin, ref int nTop, ref int nBottom, ref int nLeft, ref int nRight)
+        public Bitmap CalculateCropPosColorWithFilter(Bitmap image, int nMargin, ref int nTop, ref int nBottom, ref int nLeft, ref int nRight)
         {
             int w = image.Width, h = image.Height;
             byte[] gray = ReadGray(image);
@@ -626,7 +626,7 @@ namespace PanelScanApp
             }
             if (!bCrop) return page;
             int nTop = 0, nBottom = 0, nLeft = 0, nRight = 0;
-            CaculateCropPosColorWithFilter(small, 100, ref nTop, ref nBottom, ref nLeft, ref nRight);
+            CalculateCropPosColorWithFilter(small, 100, ref nTop, ref nBottom, ref nLeft, ref nRight);
             return CropWhiteSpace(small, page, nTop, nBottom, nLeft, nRight);
         }
 

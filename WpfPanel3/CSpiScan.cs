@@ -1034,7 +1034,7 @@ namespace WpfPanel3
                             }
                             else if (m_ScanMode == (int)SCAN_MODE.GRAY)
                             {
-                                originImg = imageProcess.MakeGrayscale3(originImg);
+                                originImg = imageProcess.MakeGrayscale(originImg);
                                 originImg.SetResolution(m_nResolution, m_nResolution);
                                 // Saved as a 24 bpp copy, so grayscale output has the same pixel
                                 // format as colour output.
@@ -1082,7 +1082,7 @@ namespace WpfPanel3
                             int nTop = 0, nBtm = 0, nLeft = 0, nRight = 0;
                             if (src.PixelFormat == PixelFormat.Format1bppIndexed) nMargin = 5;
                             nMargin = 100;
-                            remedyImg = imageProcess.CaculateCropPosColorWithFilter(remedyImg, nMargin, ref nTop, ref nBtm, ref nLeft, ref nRight);
+                            remedyImg = imageProcess.CalculateCropPosColorWithFilter(remedyImg, nMargin, ref nTop, ref nBtm, ref nLeft, ref nRight);
                             // Bounds equal to the whole reduced image mean no border was found, so
                             // src is kept as it is.
                             if (nTop == 0 && nBtm == remedyImg.Height && nLeft == 0 && nRight == remedyImg.Width)

@@ -2110,9 +2110,9 @@ namespace WpfPanel3 {
                             int nMode = Prescan.scanUI.m_nMtwmIni_SettingSection_ScanMode;
                             if (nMode != 0) //gray or mono to gray
                             {
-                                dstImg = imgProc.MakeGrayscale3(dstImg);
+                                dstImg = imgProc.MakeGrayscale(dstImg);
                                 dstImg.SetResolution(nResol, nResol);
-                                System.Diagnostics.Debug.WriteLine("Convert to gray by calling MakeGrayscale3" + strDstFileName);
+                                System.Diagnostics.Debug.WriteLine("Convert to gray by calling MakeGrayscale" + strDstFileName);
                             }
                         }
                     }
