@@ -954,8 +954,8 @@ namespace WpfPanel3 {
         /// </summary>
         private void SetupUIControlPosition() 
         {
-            double dUItWidth = System.Windows.SystemParameters.PrimaryScreenWidth;
-            double dUItHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
+            double dScreenWidth = System.Windows.SystemParameters.PrimaryScreenWidth;
+            double dScreenHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
 
             //Adjust UI Setting Paramters.
             //ScanSourceWindow Width Left Height Top
@@ -965,8 +965,8 @@ namespace WpfPanel3 {
             // Puts the window's right edge at the screen centre, leaving room for the preview that
             // winOnMoving places to its right. On 1920x1080, Left = 960 - 353 = 607 and Top =
             // (1080 - 615) / 2 = 232.5.
-            this.Left = dUItWidth / 2 - iScanSourceWindowWidth;
-            this.Top = (dUItHeight - iScanSourceWindowHeight) / 2;
+            this.Left = dScreenWidth / 2 - iScanSourceWindowWidth;
+            this.Top = (dScreenHeight - iScanSourceWindowHeight) / 2;
             this.Width = iScanSourceWindowWidth;
             this.Height = iScanSourceWindowHeight;
     
@@ -1098,13 +1098,13 @@ namespace WpfPanel3 {
             txtScanPath.Width = iScanPathWidth;
             txtScanPath.Height = iScanPathHeight;
 
-            int iBowserButtonMarginLeft = 295;
-            int iBowserButtonMarginTop = 402;
-            int iBowserButtonWidth = 30;
-            int iBowserButtonHeight = 24;
-            btnBrowser.Margin = new System.Windows.Thickness(iBowserButtonMarginLeft, iBowserButtonMarginTop, 0, 0);
-            btnBrowser.Width = iBowserButtonWidth;
-            btnBrowser.Height = iBowserButtonHeight;
+            int iBrowserButtonMarginLeft = 295;
+            int iBrowserButtonMarginTop = 402;
+            int iBrowserButtonWidth = 30;
+            int iBrowserButtonHeight = 24;
+            btnBrowser.Margin = new System.Windows.Thickness(iBrowserButtonMarginLeft, iBrowserButtonMarginTop, 0, 0);
+            btnBrowser.Width = iBrowserButtonWidth;
+            btnBrowser.Height = iBrowserButtonHeight;
         }
 
         /// <summary>
@@ -2177,12 +2177,12 @@ namespace WpfPanel3 {
 
             if (mSpiScanObj.IsHighResolutionConvert())
             {
-                ImageProcess imgProc1 = new ImageProcess();
+                ImageProcess imgProc = new ImageProcess();
                 timer.Start();
 
                 System.Diagnostics.Debug.WriteLine("High Resolution Image Conversion {0} to {1} DPI.", strSrcFileName , nResol.ToString());
                 
-                nRetVal = imgProc1.CreateLargeScaleImage(strSrcFileName, m_nMtwmIni_SettingSection_ScanMode, nResol);
+                nRetVal = imgProc.CreateLargeScaleImage(strSrcFileName, m_nMtwmIni_SettingSection_ScanMode, nResol);
                 timer.Stop();
 
                 if (nRetVal != 0)
@@ -2196,7 +2196,7 @@ namespace WpfPanel3 {
             if (mSpiScanObj.IsConvertJPG2Tiff() || mSpiScanObj.IsConvertBMP2JPG() || mSpiScanObj.isConvertJPG2PNG())
             {
                 // Convert file from jpeg to tif.
-                ImageProcess imgProc1 = new ImageProcess();
+                ImageProcess imgProc = new ImageProcess();
                 string strDstExtension = "bmp";
                 System.Drawing.Imaging.ImageFormat dstImgFormat = System.Drawing.Imaging.ImageFormat.Bmp;
 
@@ -2264,7 +2264,7 @@ namespace WpfPanel3 {
                             // 1-bit bitmaps bound for TIFF are written with MakeOneTiff1bppFile.
                             // Everything else is saved by GDI+.
                             if (origBitmap.PixelFormat == System.Drawing.Imaging.PixelFormat.Format1bppIndexed)
-                                imgProc1.MakeOneTiff1bppFile(origBitmap, strDstFileName1);
+                                imgProc.MakeOneTiff1bppFile(origBitmap, strDstFileName1);
                             else
                                 origBitmap.Save(strDstFileName1, dstImgFormat);
                         }
@@ -2495,7 +2495,7 @@ namespace WpfPanel3 {
             int nCount = 0;
             string strDstFileName;
             int  mBitPerPixel = System.Convert.ToInt32(m_strScanUI_ScanResolution[m_nMtwmIni_SettingSection_ScanResolution]);
-            ImageProcess imgProc1 = new ImageProcess(mBitPerPixel, m_nMtwmIni_SettingSection_ScanMode);
+            ImageProcess imgProc = new ImageProcess(mBitPerPixel, m_nMtwmIni_SettingSection_ScanMode);
 
             while (!cqTiffFilesList.IsEmpty || !this.bImageProcessFinished)
             {
@@ -2530,7 +2530,7 @@ namespace WpfPanel3 {
                                     origBitmap = bmpOneBit;
                                     origBitmap.SetResolution(mBitPerPixel , mBitPerPixel);
                                 }
-                                imgProc1.MakeFirstTiffPage(origBitmap , strMultiTiffFileName);
+                                imgProc.MakeFirstTiffPage(origBitmap , strMultiTiffFileName);
                                 System.Diagnostics.Debug.WriteLine("multiTiffImage.MakeFirstTiffPage");
 
                                 string strThumbFileName = Path.GetFileName(strMultiTiffFileName);
@@ -2555,7 +2555,7 @@ namespace WpfPanel3 {
                                         origBitmap = bmpOneBit;
                                         origBitmap.SetResolution(mBitPerPixel , mBitPerPixel);
                                     }
-                                    imgProc1.AddTiffPage(origBitmap , strMultiTiffFileName);
+                                    imgProc.AddTiffPage(origBitmap , strMultiTiffFileName);
                                     System.Diagnostics.Debug.WriteLine("multiTiffImage.AddTiffPage {0}" , nCount);
                                 }
                             }
@@ -2592,7 +2592,7 @@ namespace WpfPanel3 {
 
             if (nCount > 0)
             {
-                imgProc1.EndTiffImage();
+                imgProc.EndTiffImage();
                 System.Diagnostics.Debug.WriteLine("multiTiffImage.EndTiffImage");
             }
             bMultiTiffProcessFinished = true;
@@ -2771,12 +2771,12 @@ namespace WpfPanel3 {
             long lRet;
 
             string baseDir = System.AppDomain.CurrentDomain.BaseDirectory;
-            string strAppPathTwo = baseDir + "Mtwm.ini";
+            string strMtwmIniPath = baseDir + "Mtwm.ini";
 
             m_strSavePath = m_strSavePath.Replace("\\\\" , "\\");
             if (strPath.StartsWith("\\\\")) m_strSavePath = "\\" + m_strSavePath;   // a network share keeps its leading \\
             lRet = WritePrivateProfileString(m_strMtwmIni_DSSectionName , "ScanDefaultPath" , m_strSavePath.ToString() , m_strMtwmIni);
-            lRet = WritePrivateProfileString(m_strMtwmIni_DSSectionName , "ScanDefaultPath" , m_strSavePath.ToString() , strAppPathTwo);
+            lRet = WritePrivateProfileString(m_strMtwmIni_DSSectionName , "ScanDefaultPath" , m_strSavePath.ToString() , strMtwmIniPath);
 
             PanelScanApp.MainWindow.MainWnd.srcFolderName = m_strSavePath;
             PanelScanApp.MainWindow.MainWnd.thumbFolderName = m_strSavePath + "thumb";
