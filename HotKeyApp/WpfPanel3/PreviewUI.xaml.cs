@@ -66,8 +66,8 @@ namespace WpfPanel3
             Prescan.scanUI.m_ScanSize.PrescanAutoCrop_SetPreviewFile(Prescan.scanUI.m_strLocalAppDataScannerDir + "\\" + Prescan.scanUI.m_strMtwmIni_PreScanFile);
             // Init crop area
 
-            string strScanSize1 = Prescan.scanUI.m_strScanUI_ScanSize[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize];
-            Rect r = Prescan.scanUI.m_ScanSize.ToCrop(strScanSize1);
+            string strScanSize = Prescan.scanUI.m_strScanUI_ScanSize[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize];
+            Rect r = Prescan.scanUI.m_ScanSize.ToCrop(strScanSize);
             MoveCropToElement(Image_Preview, r.Left, r.Top, r.Width, r.Height);
             _brOriginal = _clp.Fill;
 
@@ -312,8 +312,8 @@ namespace WpfPanel3
                 // which replaces any earlier drag.
                 DisplayPreviewImageByScanMode(nScanMode);
                 Prescan.scanUI.m_ScanSize.PrescanAutoCrop_SetPreviewFile(filename);
-                string strScanSize1 = Prescan.scanUI.m_strScanUI_ScanSize[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize];
-                Rect r = Prescan.scanUI.m_ScanSize.ToCrop(strScanSize1);
+                string strScanSize = Prescan.scanUI.m_strScanUI_ScanSize[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize];
+                Rect r = Prescan.scanUI.m_ScanSize.ToCrop(strScanSize);
                 MoveCropToElement(Image_Preview, r.Left, r.Top, r.Width, r.Height);
                 _brOriginal = _clp.Fill;
 
