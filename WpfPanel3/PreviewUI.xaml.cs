@@ -73,9 +73,9 @@ namespace WpfPanel3
             Image_Preview.Height = nImageHeight;
 
             Prescan.scanUI.m_ScanSize.PrescanAutoCrop_SetPreviewFile(Prescan.scanUI.m_strLocalAppDataScannerDir + "\\" + Prescan.scanUI.m_strMtwmIni_PreScanFile);
-            string strScanSize1 = Prescan.scanUI.m_strScanUI_ScanSize[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize];
-            Rect rect1 = Prescan.scanUI.m_ScanSize.ToCrop(strScanSize1);
-            MoveCropToElement(Image_Preview, rect1.Left, rect1.Top, rect1.Width, rect1.Height);//368 506
+            string strScanSize = Prescan.scanUI.m_strScanUI_ScanSize[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize];
+            Rect rect = Prescan.scanUI.m_ScanSize.ToCrop(strScanSize);
+            MoveCropToElement(Image_Preview, rect.Left, rect.Top, rect.Width, rect.Height);//368 506
             // Must follow MoveCropToElement, which creates _clp.
             _brOriginal = _clp.Fill;
             // refresh image
@@ -328,9 +328,9 @@ namespace WpfPanel3
                 DisplayPreviewImageByScanMode(nScanMode);
 
                 Prescan.scanUI.m_ScanSize.PrescanAutoCrop_SetPreviewFile(fileName);
-                string strScanSize1 = Prescan.scanUI.m_strScanUI_ScanSize[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize];
-                Rect rect1 = Prescan.scanUI.m_ScanSize.ToCrop(strScanSize1);
-                MoveCropToElement(Image_Preview, rect1.Left, rect1.Top, rect1.Width, rect1.Height);
+                string strScanSize = Prescan.scanUI.m_strScanUI_ScanSize[Prescan.scanUI.m_nMtwmIni_SettingSection_ScanSize];
+                Rect rect = Prescan.scanUI.m_ScanSize.ToCrop(strScanSize);
+                MoveCropToElement(Image_Preview, rect.Left, rect.Top, rect.Width, rect.Height);
                 _brOriginal = _clp.Fill;
                 // refresh image
                 RefreshCropImage();
